@@ -1,0 +1,12 @@
+using UnityEngine;
+using
+System;
+
+public class SocialShareListener : MonoBehaviour {
+
+	public void Shared (){
+	}
+	
+	public void NotShared (){
+	}
+}
