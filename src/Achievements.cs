@@ -52,5 +52,11 @@ public class Achievements : MonoBehaviour {
 
 	public static void report(ACHIEVEMENTS id)
 	{
+		string key = achievements[(int)id];
+		if (!reported.Contains(key))
+		{
+			reported.Add(key);
+			GameServices.ReportAchievement(key);
+		}
 	}
 }

@@ -251,7 +251,7 @@ public class Character : MonoBehaviour
 		if (lastCollidingTimer >= 9)
 		{
 			sr.sprite = anim_fall[lastCollidingTimer / 2 % 12];
-			if (lastCollidingTimer == 50 && !base.GetComponent<Rigidbody2D>().isKinematic && Transition.getSharedInstance().transitionPhase == Transition.TransitionPhase.OFF)
+			if (lastCollidingTimer == 50 && !base.GetComponent<Rigidbody2D>().isKinematic && Transition.getSharedInstance().transitionPhase == Transition.PHASE.NONE)
 			{
 				int num = Random.Range(0, 5);
 				SoundManager.instance.playVoice("laugh" + (num + 1), 1f, 70);

@@ -152,9 +152,6 @@ public class ContinuePopup : PopupWindow
 			if (GameController.instance.score > 5)
 			{
 				GameController.instance.best.SetActive(false);
-				GameController.instance.character.revive(true);
-				SoundManager.getInstance().playSound("gem spend", 0.8f);
-				GameServices.TrackEvent("continue popup", "spend gems", string.Empty);
 			}
 			GameController.instance.character.revive(true);
 			SoundManager.getInstance().playSound("gem spend", 0.8f);

@@ -28,6 +28,7 @@ public class PopupController : MonoBehaviour
 		{
 			url = CrossPromotion.instance.popupAd.url;
 			CrossPromotion.instance.SetCrossPromotionDisplayed(true);
+			ShowPopup();
 		}
 		
 		if (gameObject.GetComponent<Renderer> ().enabled)
