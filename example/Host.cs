@@ -13,7 +13,7 @@ public static class Host
 	internal static bool testMode;
 	static int releaseAt = -1;
 	static bool caged;
-	static Dictionary<Collider2D, GameObject> touching = new Dictionary<Collider2D, GameObject>();
+	static Dictionary<(GameObject, Collider2D), GameObject> touching = new Dictionary<(GameObject, Collider2D), GameObject>();
 
 	/// <summary>
 	/// Resets the engine, builds the prefabs, registers the scenes and loads one. "game" starts a
@@ -36,6 +36,11 @@ public static class Host
 		if (scene == "game")
 		{
 			GlobalSettings.getSharedInstance().firstGameFromTitleScreen = true;
+		}
+		if (scene == "ending")
+		{
+			// The ending is reached from a run: its scripts read the run's GameController.
+			Engine.LoadScene("game");
 		}
 		Engine.LoadScene(scene);
 	}
@@ -120,11 +125,12 @@ public static class Host
 	}
 
 	/// <summary>
-	/// Sends OnCollisionEnter2D/Stay2D/Exit2D between the hero and each enabled Box or Circle
-	/// collider that touches his, both ways, as the engine would. The other side is the object
-	/// holding the collider's Rigidbody2D if one is up the hierarchy, else the collider's own
-	/// object. A kinematic hero touches nothing (no dynamic body in the pair); the beard's push
-	/// colliders ("Wall for beard") only meet the beard; with time stopped nothing changes.
+	/// Sends OnCollisionEnter2D/Stay2D/Exit2D between each mover (the hero, the spike balls) and
+	/// each enabled Box or Circle collider that touches its own, both ways, as the engine would.
+	/// The other side is the object holding the collider's Rigidbody2D if one is up the hierarchy,
+	/// else the collider's own object. A kinematic mover touches nothing (no dynamic body in the
+	/// pair); the beard's push colliders ("Wall for beard") only meet the beard; with time stopped
+	/// nothing changes.
 	/// </summary>
 	static void contacts()
 	{
@@ -134,63 +140,104 @@ public static class Host
 		}
 		GameController g = GameController.instance;
 		Character hero = g != null ? g.character : null;
-		Dictionary<Collider2D, GameObject> now = new Dictionary<Collider2D, GameObject>();
-		if (hero != null && !hero.GetComponent<Rigidbody2D>().isKinematic)
+		Dictionary<(GameObject, Collider2D), GameObject> now = new Dictionary<(GameObject, Collider2D), GameObject>();
+		if (hero != null)
 		{
-			Collider2D own = hero.GetComponent<Collider2D>();
-			int beardLayer = LayerMask.NameToLayer("Wall for beard");
-			foreach (Collider2D c in Object.FindObjectsOfType<Collider2D>())
+			List<GameObject> movers = new List<GameObject> { hero.gameObject };
+			foreach (SpikeBallBall b in Object.FindObjectsOfType<SpikeBallBall>())
 			{
-				if (!c.enabled || !c.gameObject.activeInHierarchy || c.gameObject.layer == beardLayer || (c is not BoxCollider2D && c is not CircleCollider2D))
+				movers.Add(b.gameObject);
+			}
+			Collider2D[] all = Object.FindObjectsOfType<Collider2D>();
+			int beardLayer = LayerMask.NameToLayer("Wall for beard");
+			foreach (GameObject m in movers)
+			{
+				Collider2D own = m.GetComponent<Collider2D>();
+				if (m.GetComponent<Rigidbody2D>().isKinematic)
 				{
 					continue;
 				}
-				if (under(c.transform, hero.transform) || (hero.beard != null && (under(c.transform, hero.beard.transform) || System.Array.IndexOf(hero.beard.nodes, c.gameObject) >= 0)))
+				walls(m.GetComponent<Rigidbody2D>(), own is CircleCollider2D circle ? circle.radius : ((BoxCollider2D)own).size.x / 2f);
+				foreach (Collider2D c in all)
 				{
-					continue;
-				}
-				if ((c.transform.position - hero.transform.position).sqrMagnitude < 1600f && own.IsTouching(c))
-				{
-					now[c] = owner(c);
+					if (!c.enabled || !c.gameObject.activeInHierarchy || c.gameObject.layer == beardLayer || (c is not BoxCollider2D && c is not CircleCollider2D))
+					{
+						continue;
+					}
+					if (under(c.transform, m.transform) || under(c.transform, hero.transform) || (hero.beard != null && (under(c.transform, hero.beard.transform) || System.Array.IndexOf(hero.beard.nodes, c.gameObject) >= 0)))
+					{
+						continue;
+					}
+					if ((c.transform.position - m.transform.position).sqrMagnitude < 1600f && own.IsTouching(c))
+					{
+						now[(m, c)] = owner(c);
+					}
 				}
 			}
 		}
-		foreach (KeyValuePair<Collider2D, GameObject> e in now)
+		foreach (KeyValuePair<(GameObject, Collider2D), GameObject> e in now)
 		{
 			bool enter = !touching.ContainsKey(e.Key);
 			if (enter)
 			{
-				Engine.Print("[contact] " + e.Value.name);
+				Engine.Print("[contact] " + e.Key.Item1.name + " - " + e.Value.name);
 			}
-			send(hero.gameObject, e.Key, e.Value, enter ? "OnCollisionEnter2D" : "OnCollisionStay2D");
+			send(e.Key.Item1, e.Key.Item2, e.Value, enter ? "OnCollisionEnter2D" : "OnCollisionStay2D");
 		}
-		foreach (KeyValuePair<Collider2D, GameObject> e in touching)
+		foreach (KeyValuePair<(GameObject, Collider2D), GameObject> e in touching)
 		{
 			if (!now.ContainsKey(e.Key))
 			{
-				send(hero != null ? hero.gameObject : null, e.Key, e.Value, "OnCollisionExit2D");
+				send(e.Key.Item1, e.Key.Item2, e.Value, "OnCollisionExit2D");
 			}
 		}
 		touching = now;
 	}
 
-	static void send(GameObject hero, Collider2D c, GameObject other, string message)
+	/// <summary>
+	/// The stand-in has no collision response: a mover inside a wall of the chunks around the
+	/// current one, or nearer to its edge than its half width, is put back outside that edge and
+	/// loses the speed that went into it, so it slides along walls and swelling walls push it.
+	/// </summary>
+	static void walls(Rigidbody2D body, float radius)
 	{
-		if (hero != null && other != null)
+		GameController g = GameController.instance;
+		for (int i = g.currentChunk > 0 ? g.currentChunk - 1 : 0; i <= g.currentChunk + 1 && i < g.chunks.Count; i++)
 		{
-			Engine.SendCollision(hero, other, message);
+			foreach (Shape s in g.chunks[i].shapes)
+			{
+				Vector2 normal = Vector2.zero;
+				Vector2 closest = Vector2.zero;
+				int segment = 0;
+				float d = s.minimumDistanceToAnEdge(body.transform.position - s.transform.position, ref normal, ref segment, ref closest);
+				if (d < radius || s.GetComponent<PolygonCollider2D>().OverlapPoint(body.transform.position))
+				{
+					Vector2 p = (Vector2)s.transform.position + closest + normal * radius;
+					body.transform.position = new Vector3(p.x, p.y, body.transform.position.z);
+					float into = Shape.dotProd(body.velocity, normal);
+					if (into < 0f)
+					{
+						body.velocity -= normal * into;
+					}
+				}
+			}
 		}
-		if (hero == null)
+	}
+
+	static void send(GameObject mover, Collider2D c, GameObject other, string message)
+	{
+		if (mover == null)
 		{
 			return;
 		}
-		if (c != null && c.gameObject != other)
-		{
-			Engine.SendCollision(c.gameObject, hero, message);
-		}
 		if (other != null)
 		{
-			Engine.SendCollision(other, hero, message);
+			Engine.SendCollision(mover, other, message);
+			Engine.SendCollision(other, mover, message);
+		}
+		if (c != null && c.gameObject != other)
+		{
+			Engine.SendCollision(c.gameObject, mover, message);
 		}
 	}
 

@@ -1,8 +1,9 @@
 using UnityEngine;
 
 /// <summary>
-/// A sprite button, pressed when the mouse is released over it after being pressed on it. The
-/// mouse is read once per frame, so every isPressed() call in a frame gets the same answer.
+/// A sprite button, pressed when the mouse is released over it after being pressed on it. Its hit
+/// area is the collider beside its sprite renderer. The mouse is read once per frame, so every
+/// isPressed() call in a frame gets the same answer.
 /// </summary>
 public class SimpleButton : MonoBehaviour
 {
@@ -37,7 +38,7 @@ public class SimpleButton : MonoBehaviour
 		}
 		frame = Time.frameCount;
 		bool wasDown = held && over;
-		over = clickable && gameObject.activeInHierarchy && GetComponent<Collider2D>().OverlapPoint((Vector2)Camera.main.ScreenToWorldPoint(Input.mousePosition));
+		over = clickable && gameObject.activeInHierarchy && spriteRenderer.GetComponent<Collider2D>().OverlapPoint((Vector2)Camera.main.ScreenToWorldPoint(Input.mousePosition));
 		if (Input.GetMouseButtonDown(0))
 		{
 			held = over;
