@@ -785,7 +785,7 @@ public class GameController : MonoBehaviour
 			this.bestScoreTimer = 0;
 			this.levelTitle.SetActive(false);
 			this.levelTitleTimer = 0;
-			this.shareButton.gameObject.SetActive(false);
+			this.shareButton.gameObject.SetActive(true);
 			float num = this.continuePopup.transform.position.y + 17f;
 			this.scoreText.setScale2(1.3f);
 			this.scoreContainer.transform.position += new Vector3(0f, (num - this.scoreContainer.transform.position.y) / 5f, 0f);

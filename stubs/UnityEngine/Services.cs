@@ -251,7 +251,6 @@ namespace UnityEngine
 	/// </summary>
 	public sealed class WWW
 	{
-		static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
 		readonly Task<byte[]> request;
 		byte[] data = new byte[0];
 		string failure;
@@ -261,7 +260,8 @@ namespace UnityEngine
 		{
 			try
 			{
-				request = client.GetByteArrayAsync(url);
+				// A client per request, so that it takes HttpClient.DefaultProxy as it is now.
+				request = new HttpClient { Timeout = TimeSpan.FromSeconds(10) }.GetByteArrayAsync(url);
 			}
 			catch (Exception e)
 			{

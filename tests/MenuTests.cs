@@ -1,0 +1,338 @@
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The continue popup, level select, store, pause menu, sound, cross promotion, sign-in and the native side's callbacks (jobs 9-12, 15-20).</summary>
+public class MenuTests
+{
+	const string java = "[java] com.garbenix.utils.AdUtils.";
+	GameController g;
+
+	/// <summary>Kills the hero on a spike of the test's own once he can die again and steps until the score has slid in above the continue popup; answers the price it shows.</summary>
+	string die()
+	{
+		Assert.True(Play.until(() => g.character.reviveTimer == 0, 200));
+		GameObject spike = Object.Instantiate(g.spike_pref);
+		Play.touch(spike, g.character.gameObject);
+		spike.SetActive(false);
+		Assert.True(Play.until(() => g.character.deadTimer > 145, 150));
+		Assert.True(g.continuePopup.gameObject.activeSelf);
+		return g.continuePopup.cost.getStringValue();
+	}
+
+	static void tap(string name)
+	{
+		Assert.True(Host.Tap(name));
+		Host.Run(3);
+	}
+
+	/// <summary>Steps until the scene has loaded that many times, and one frame more so that its scripts have started.</summary>
+	static void loads(string scene, int times = 2)
+	{
+		Assert.True(Play.until(() => Play.count("[scene] " + scene) == times, 200));
+		Host.Step();
+	}
+
+	[Fact]
+	public void payingContinueRevivesOnceAndRaisesThePrice()
+	{
+		g = Play.dropped();
+		g.changeScore(6);
+		Assert.Equal("15", die());
+		Assert.True(g.best.activeSelf);
+		Assert.Equal("6", g.bestText.getStringValue());
+		Assert.True(g.shareButton.transform.localPosition.x < 5f);
+		tap("share");
+		Host.Pause();
+		tap("cog");
+		Assert.False(g.pauseMenu.gameObject.activeSelf);
+		tap("continuePay");
+		Assert.True(g.continuePopup.gameObject.activeSelf);
+		GlobalSettings.instance.addOrSpendGems(15);
+		tap("continuePay");
+		Assert.False(g.continuePopup.gameObject.activeSelf);
+		Assert.Equal(0, g.character.deadTimer);
+		Assert.Equal(1, g.usedContinues);
+		Assert.Equal("0", g.gemText.getStringValue());
+		Assert.Equal("30", die());
+		Assert.Equal(new[] { "ACHIEVEMENT_ID_SCORE_5" }, Play.reported());
+		tap("continueWatch");
+		IcentivizedAdListener l = Object.FindObjectOfType<IcentivizedAdListener>();
+		l.VideoWatched();
+		Assert.Equal(0, g.character.deadTimer);
+		Assert.Equal(1, g.usedContinues);
+		g.usedContinues = 7;
+		Assert.Equal("240", die());
+		tap("continueClose");
+		Assert.Equal(1, Play.count(java + "loadInterstitialAd()"));
+		loads("game");
+		l = Object.FindObjectOfType<IcentivizedAdListener>();
+		l.InterstitialAdStarted();
+		Assert.Equal(0f, Time.timeScale);
+		l.InterstitialAdEnded();
+		Assert.Equal(1f, Time.timeScale);
+		GlobalSettings.instance = null;
+		Assert.Equal(6, GlobalSettings.getSharedInstance().bestScore);
+	}
+
+	[Fact]
+	public void watchingAnAdWaitsForTheNativeAnswer()
+	{
+		g = Play.dropped();
+		die();
+		tap("continueWatch");
+		tap("continueWatch");
+		Assert.Equal(1, Play.count(java + "loadRewardVideoAd()"));
+		Assert.False(SoundManager.instance.musicIsPlaying);
+		g.AdsError("no fill");
+		Assert.True(SoundManager.instance.musicIsPlaying);
+		tap("continueWatch");
+		Object.FindObjectOfType<IcentivizedAdListener>().VideoNotWatched();
+		tap("continueWatch");
+		Assert.Equal(3, Play.count(java + "loadRewardVideoAd()"));
+		g.success("ok");
+		Assert.False(g.continuePopup.gameObject.activeSelf);
+		Assert.Equal(0, g.character.deadTimer);
+		Assert.Equal(0, g.usedContinues);
+		die();
+		Assert.True(g.continuePopup.adUnavailable.activeSelf);
+		tap("continueWatch");
+		Assert.Equal(3, Play.count(java + "loadRewardVideoAd()"));
+	}
+
+	[Fact]
+	public void removedAdsGiveOneFreeContinueAndNoInterstitial()
+	{
+		g = Play.dropped();
+		Object.FindObjectOfType<InAppPurchaseListener>().RemoveAds();
+		die();
+		Assert.False(g.continuePopup.watchButton.gameObject.activeSelf);
+		tap("freeContinue");
+		Assert.Equal(0, g.character.deadTimer);
+		Assert.True(g.continuePopup.hasWatchedAd);
+		die();
+		tap("freeContinue");
+		Assert.True(g.character.deadTimer > 0);
+		tap("continueClose");
+		loads("game");
+		Assert.Equal(0, Play.count(java + "loadInterstitialAd()"));
+	}
+
+	[Fact]
+	public void levelSelectBrowsesAndUnlocksWithGems()
+	{
+		Play.start();
+		GlobalSettings.instance.setLevelAvailable(1);
+		GlobalSettings.instance.setLevelAvailable(2);
+		GlobalSettings.instance.addOrSpendGems(450);
+		Host.Start("game");
+		MainMenu m = GameController.instance.mainMenu;
+		UnlockPopup u = m.unlockPopup;
+		Host.Run(2);
+		Assert.Equal(1, m.selectedLevel);
+		tap("levelSelect");
+		Assert.Equal("A 200", u.costText.getStringValue());
+		tap("unlockNo");
+		Assert.False(u.gameObject.activeSelf);
+		tap("levelLeft");
+		tap("levelLeft");
+		Assert.Equal(3, m.selectedLevel);
+		tap("levelSelect");
+		Assert.False(u.gameObject.activeSelf);
+		tap("levelLeft");
+		tap("levelSelect");
+		Assert.Equal("A 400", u.costText.getStringValue());
+		tap("unlockYes");
+		loads("game");
+		Assert.Equal(2, GameController.instance.theme);
+		GlobalSettings.instance = null;
+		GlobalSettings s = GlobalSettings.getSharedInstance();
+		Assert.True(s.getLevelUnlocked(2));
+		Assert.Equal(50, s.totalGems);
+		Assert.Equal(2, s.selectedLevel);
+		m = GameController.instance.mainMenu;
+		tap("levelRight");
+		tap("levelRight");
+		Assert.Equal(0, m.selectedLevel);
+		tap("levelSelect");
+		loads("game", 3);
+		Assert.Equal(0, GameController.instance.theme);
+	}
+
+	[Fact]
+	public void storeShowsFetchedPricesAndPurchasesAddGems()
+	{
+		Play.start();
+		GlobalSettings.instance.setLevelAvailable(1);
+		Host.Start("game");
+		g = GameController.instance;
+		InAppPurchaseListener l = Object.FindObjectOfType<InAppPurchaseListener>();
+		l.PricesFetched("{\"gems_tier_1\":\"1.99USD\",\"gems_tier_2\":\"4.49GBP\",\"gems_tier_3\":\"9.99EUR\",\"a\":\"120JPY\",\"b\":\"99,00RUB\",\"c\":\"CHF5.00\"}");
+		Assert.Equal(new[] { "120¥", "99,00 RUB", "CHF 5.00" }, new[] { "a", "b", "c" }.Select(k => StorePopup.tierPrices[k]));
+		Host.Run(2);
+		tap("levelSelect");
+		tap("unlockYes");
+		Assert.True(g.storePopup.gameObject.activeSelf);
+		Assert.Equal(StorePopup.PROVENANCE.UNLOCK, g.storePopup.provenance);
+		Assert.False(g.mainMenu.unlockPopup.gameObject.activeSelf);
+		Assert.Equal(new[] { "1.99$", "4.49£", "9.99€" }, g.storePopup.priceTexts.Select(t => t.getStringValue()));
+		tap("buy0");
+		Assert.Equal(1, Play.count(java + "rewardCoins(gems_tier_1)"));
+		Assert.Equal(1, Play.count("click pay =====gems_tier_1"));
+		l.PurchaseCompleted("gems_tier_1");
+		Assert.Equal(1, g.gemCounterFlashTimer);
+		g.rwdCoinSuccess("gems_tier_2");
+		Assert.Equal("700", g.gemText.getStringValue());
+		tap("storeClose");
+		Assert.False(g.storePopup.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void pauseMenuStopsTimeAndLeadsOn()
+	{
+		g = Play.dropped();
+		Assert.True(Play.until(() => !g.mainMenu.gameObject.activeSelf));
+		tap("cog");
+		Assert.True(g.pauseMenu.gameObject.activeSelf);
+		Assert.Equal(0f, Time.timeScale);
+		tap("pauseContinue");
+		Assert.False(g.pauseMenu.gameObject.activeSelf);
+		Assert.Equal(1f, Time.timeScale);
+		Host.Pause();
+		Assert.True(g.pauseMenu.gameObject.activeSelf);
+		tap("pauseRestart");
+		loads("game");
+		Host.Pause();
+		Assert.False(GameController.instance.pauseMenu.gameObject.activeSelf);
+		tap("cog");
+		loads("TitleScreen", 1);
+	}
+
+	[Fact]
+	public void escapeOpensThePauseMenuAndExitLeaves()
+	{
+		g = Play.dropped();
+		Assert.True(Play.until(() => !g.mainMenu.gameObject.activeSelf));
+		Host.Key(KeyCode.Escape);
+		Host.Step();
+		Assert.True(g.pauseMenu.gameObject.activeSelf);
+		tap("pauseExit");
+		loads("TitleScreen", 1);
+	}
+
+	[Fact]
+	public void soundPlaysOnRoundRobinSourcesAndObeysTheSettings()
+	{
+		Play.start();
+		Host.Run(10);
+		SoundManager s = SoundManager.instance;
+		string[] clips = { "jump", "gem", "score", "swish", "impact", "chain1", "crusher", "break1" };
+		foreach (string c in clips)
+		{
+			s.playSound(c);
+		}
+		Assert.Equal(0, playing("jump"));
+		Assert.Equal(1, playing("gem"));
+		s.playSound("break1");
+		Assert.Equal(1, playing("gem"));
+		Host.Run(8);
+		s.playSound("break1");
+		Assert.Equal(2, playing("break1"));
+		s.playVoice("pain 1", 1f, 30);
+		s.playVoice("pain 2", 1f, 30);
+		Assert.Equal(0, playing("pain 2"));
+		Host.Run(30);
+		s.playVoice("pain 2", 1f, 30);
+		Assert.Equal(1, playing("pain 2"));
+		Assert.True(s.musicIsPlaying);
+		s.fadeOutMusic(0f, 0.2f);
+		Host.Run(5);
+		Assert.False(s.musicIsPlaying);
+		Assert.True(s.playMusic("game"));
+		s.stopMusic();
+		Assert.False(s.musicIsPlaying);
+		s.addReverbFilter();
+		Assert.Equal(4f, Camera.main.GetComponent<AudioReverbFilter>().decayTime);
+		s.removeReverbFilter();
+		Host.Step();
+		Assert.Null(Camera.main.GetComponent<AudioReverbFilter>());
+		PlayerPrefs.SetInt("music enabled", 0);
+		PlayerPrefs.SetInt("sfx enabled", 0);
+		PlayerPrefs.Save();
+		Host.Start("game");
+		Host.Step();
+		Assert.False(SoundManager.instance.musicIsPlaying);
+		SoundManager.instance.playSound("gem");
+		Assert.Equal(0, playing("gem"));
+	}
+
+	static int playing(string clip)
+	{
+		return Object.FindObjectsOfType<AudioSource>().Count(a => a.clip != null && a.clip.name == clip);
+	}
+
+	[Fact]
+	public void autoSignInFollowsTheSavedSetting()
+	{
+		Play.start("intro");
+		Host.Step();
+		Assert.True(GoogleSignoutListener.autoSignIn && GoogleSignoutListener.hasCalledSignIn);
+		foreach (bool on in new[] { false, true })
+		{
+			Host.Start("game");
+			GoogleSignoutListener l = Object.FindObjectOfType<GoogleSignoutListener>();
+			if (on)
+			{
+				l.ActivateAutoSignIn();
+			}
+			else
+			{
+				l.CancelAutoSignIn();
+			}
+			GoogleSignoutListener.hasCalledSignIn = false;
+			Host.Start("intro");
+			Host.Step();
+			Assert.Equal(on, GoogleSignoutListener.autoSignIn);
+			Assert.Equal(on, GoogleSignoutListener.hasCalledSignIn);
+		}
+	}
+
+	[Fact]
+	public void crossPromotionShowsThisSessionsSlot()
+	{
+		TcpListener server = Server.Start(0);
+		IWebProxy proxy = HttpClient.DefaultProxy;
+		HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port);
+		try
+		{
+			Play.start();
+			PopupController x = Object.FindObjectOfType<PopupController>();
+			Assert.True(Play.until(() => x.GetComponent<Renderer>().enabled, 10));
+			AdUnit ad = CrossPromotion.instance.popupAd;
+			Assert.Equal(2, CrossPromotion.instance.units.Count);
+			Assert.Equal("https://www.gamestudio.example/moleminer", ad.url);
+			Assert.Equal(64, ad.image.width);
+			tap("crossPromotion");
+			Assert.Equal(1, Play.count("[url] https://www.gamestudio.example/moleminer"));
+			Assert.True(Play.until(() => !x.GetComponent<Renderer>().enabled, 30));
+			Host.Start("game");
+			Host.Run(5);
+			Assert.Null(CrossPromotion.instance.popupAd);
+			Host.Start("game");
+			Host.Run(5);
+			Assert.Equal("https://www.gamestudio.example/cloudhopper", CrossPromotion.instance.popupAd.url);
+			Assert.True(Object.FindObjectOfType<PopupController>().GetComponent<Renderer>().enabled);
+		}
+		finally
+		{
+			HttpClient.DefaultProxy = proxy;
+			server.Stop();
+		}
+		Play.start();
+		Host.Run(5);
+		Assert.Equal(1, Play.count("Cross-promotion Error"));
+	}
+}
