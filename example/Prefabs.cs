@@ -385,7 +385,7 @@ static class Prefabs
 	static GameObject scorePlate()
 	{
 		GameObject go = spr("score plate", null, 3f, 2f);
-		body(go, true);
+		body(go, false);
 		go.AddComponent<DistanceJoint2D>();
 		go.AddComponent<ScorePlate>().scoreText = text("plate score", go);
 		return go;
