@@ -105,6 +105,29 @@ public class RunTests
 	}
 
 	[Fact]
+	public void aSpikeOnAWallFollowsItsEdgeAsTheWallSwells()
+	{
+		Play.dropped();
+		Chunk ch = build("ch_MM_6");
+		Spike s = all<Spike>().First(x => x.chunk == ch);
+		System.Func<float> gap = () =>
+		{
+			Vector2 normal = Vector2.zero, closest = Vector2.zero;
+			int segment = 0;
+			return s.shape.minimumDistanceToAnEdge(s.transform.position - s.shape.transform.position, ref normal, ref segment, ref closest);
+		};
+		Vector3 rest = s.transform.position;
+		float restGap = gap();
+		Host.Down();
+		Host.Run(12);
+		Assert.True((s.transform.position - rest).magnitude > 1f);
+		Assert.Equal(restGap, gap(), 1);
+		Host.Up();
+		Host.Run(12);
+		Assert.True((s.transform.position - rest).magnitude < 0.01f);
+	}
+
+	[Fact]
 	public void aHiddenSpikeKillsOnlyWhileItsWallSwells()
 	{
 		Play.dropped();
