@@ -6,7 +6,10 @@ using UnityEngine;
 public class GlobalSettings
 {
 	public const bool AMAZON = false;
-	/// The editor template list registers no end-of-theme or theme-4 templates, so a run or save mode on it breaks: builds answer false.
+	/// <summary>
+	/// The editor's short template list registers no end-of-theme or theme-4 template, so a run or
+	/// save mode on it breaks: builds answer false.
+	/// </summary>
 	public const bool EDITOR_BUILD = false;
 
 	public static GlobalSettings instance;
