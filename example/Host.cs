@@ -160,7 +160,7 @@ public static class Host
 				walls(m.GetComponent<Rigidbody2D>(), own is CircleCollider2D circle ? circle.radius : ((BoxCollider2D)own).size.x / 2f);
 				foreach (Collider2D c in all)
 				{
-					if (!c.enabled || !c.gameObject.activeInHierarchy || c.gameObject.layer == beardLayer || (c is not BoxCollider2D && c is not CircleCollider2D))
+					if (c.gameObject.layer == beardLayer || (c is not BoxCollider2D && c is not CircleCollider2D) || (c.transform.position - m.transform.position).sqrMagnitude >= 1600f)
 					{
 						continue;
 					}
@@ -168,7 +168,7 @@ public static class Host
 					{
 						continue;
 					}
-					if ((c.transform.position - m.transform.position).sqrMagnitude < 1600f && own.IsTouching(c))
+					if (own.IsTouching(c))
 					{
 						now[(m, c)] = owner(c);
 					}
@@ -255,14 +255,8 @@ public static class Host
 
 	static GameObject owner(Collider2D c)
 	{
-		for (Transform t = c.transform; t != null; t = t.parent)
-		{
-			if (t.GetComponent<Rigidbody2D>() != null)
-			{
-				return t.gameObject;
-			}
-		}
-		return c.gameObject;
+		Rigidbody2D b = c.GetComponentInParent<Rigidbody2D>();
+		return b != null ? b.gameObject : c.gameObject;
 	}
 
 	/// <summary>The end-of-run summary: scene, frame and, in a run, the game's state.</summary>

@@ -4,8 +4,8 @@ using Object = UnityEngine.Object;
 
 /// <summary>
 /// Blank art and every prefab that the scripts instantiate or read, built as assets (they get no
-/// messages until cloned). The game controller asset carries all of GameController's, Particles'
-/// and Background's prefab and art fields, as the editor's prefab of it would.
+/// messages until cloned). The game controller asset carries the prefab and art fields of
+/// GameController, Particles and Background that the scripts read.
 /// </summary>
 static class Prefabs
 {
@@ -69,6 +69,7 @@ static class Prefabs
 		if (parent != null)
 		{
 			go.transform.parent = parent.transform;
+			go.transform.localPosition = Vector3.zero;
 		}
 		foreach (Type t in components)
 		{
@@ -182,7 +183,6 @@ static class Prefabs
 		g.gate_pref = spr("gate", null, 1f, 6.4f).box(1f, 6.4f);
 		g.gate_pref.AddComponent<Gate>();
 		Button button = spr("gate button", null).box(2f, 0.6f).AddComponent<Button>();
-		button.offSprite = sprite();
 		button.pressedSprites = sprites(6);
 		g.gateButton_pref = button.gameObject;
 		g.funnel_left_start_pref = spr("funnel left start", null);
@@ -204,10 +204,6 @@ static class Prefabs
 		g.bone_pref = many(4, i => spr("bone " + (i + 1), null).AddComponent<AttachedItem>().gameObject);
 		g.spikeBall1_pref = spikeBall();
 		g.scorePlate_pref = scorePlate();
-		g.debug_point_pref = spr("debug point", null, 0.3f, 0.3f);
-		g.shackleWallPin_pref = spr("shackle wall pin", null);
-		g.ropeWallPin_pref = spr("rope wall pin", null);
-		g.drain_pref = spr("drain", null);
 
 		g.shapeMaterial = new Material();
 		g.customSprite = new Material();
@@ -237,15 +233,6 @@ static class Prefabs
 		p.backGoopPrefs = many(4, i => chain("back goop " + (i + 1), 3 + i, 0.5f, goo: true));
 		GameObject wallBit = spr("score chain wall bit", null);
 		p.scoreChainPrefs = new[] { chain("score chain long", 9, 2.8f, 24.6f, wallBit), chain("score chain short", 9, 0.65f, 5.4f, wallBit) };
-		g.scoreChain_long_pref = p.scoreChainPrefs[0];
-		g.scoreChain_short_pref = p.scoreChainPrefs[1];
-		g.linkedChain_pref = p.chainPrefs[0];
-		g.chain_big_pref = p.chainPrefs;
-		g.shackle_pref = p.shacklePrefs;
-		g.rope_front_pref = p.topRopePrefs;
-		g.rope_back_pref = p.backRopePrefs;
-		g.goop_front_pref = p.topGoopPrefs;
-		g.goop_back_pref = p.backGoopPrefs;
 		return go;
 	}
 
@@ -330,8 +317,6 @@ static class Prefabs
 		PushCollider p = go.AddComponent<PushCollider>();
 		p.coll = obj("coll", go).box(1f, 1f).layer("Wall");
 		p.coll.tag = "push collider";
-		p.point1 = obj("point 1", go).at(-0.5f, 0f).transform;
-		p.point2 = obj("point 2", go).at(0.5f, 0f).transform;
 		return go;
 	}
 

@@ -155,7 +155,7 @@ static class Scenes
 		c.watchButton = button("continueWatch", cp, 5f, -3f);
 		c.freeContinueButton = button("freeContinue", cp, 5f, -3f);
 		// open() hides the button's own sprite and box when ads are removed: its animation and hit area are on a child.
-		c.freeContinueButton.spriteRenderer = spr("freeContinueSprite", c.freeContinueButton.gameObject, 3f, 3f).at(0f, 0f).box(3f, 3f).GetComponent<SpriteRenderer>();
+		c.freeContinueButton.spriteRenderer = spr("freeContinueSprite", c.freeContinueButton.gameObject, 3f, 3f).box(3f, 3f).GetComponent<SpriteRenderer>();
 		c.cost = text("continue cost", cp, -5f, -7f);
 		c.adUnavailable = spr("ad unavailable", cp, 3f, 3f).at(5f, -3f, -1f);
 		c.freeContinueUnavailable = spr("free continue unavailable", cp, 3f, 3f).at(5f, -3f, -1f);

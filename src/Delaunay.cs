@@ -41,10 +41,10 @@ public class Delaunay
 			}
 			// After a full round without an ear (a broken outline), the vertex is clipped anyway.
 			bool ear = turn < 0 || failed > left.Count;
-			for(int j = 0; ear && j < left.Count; j++)
+			for(int j = 0; ear && failed <= left.Count && j < left.Count; j++)
 			{
 				int ip = left[j];
-				if(ip == ia || ip == ib || ip == ic || failed > left.Count) continue;
+				if(ip == ia || ip == ib || ip == ic) continue;
 				Vector2 p = outline[ip];
 				if(p == a || p == b || p == c) continue;
 				if(sign(p, a, b) <= 0 && sign(p, b, c) <= 0 && sign(p, c, a) <= 0) ear = false;

@@ -18,14 +18,7 @@ public class HiddenSpike : AttachedItem
 
 	public static HiddenSpike create(float x, float y, float rotation, Chunk chunk, Shape shape)
 	{
-		GameObject go = (GameObject)Instantiate(GameController.instance.spike_sheath_pref);
-		HiddenSpike hiddenSpike = go.GetComponent<HiddenSpike>();
-		hiddenSpike.chunk = chunk;
-		hiddenSpike.shape = shape;
-		go.transform.parent = chunk.gameObject.transform;
-		go.transform.localPosition = new Vector3(x, y, 0);
-		go.transform.localRotation = Quaternion.Euler(new Vector3(0, 0, rotation));
-		return hiddenSpike;
+		return (HiddenSpike)AttachedItem.create(x, y, rotation, chunk, shape, GameController.instance.spike_sheath_pref);
 	}
 
 	public override void Start()

@@ -234,19 +234,19 @@ public class MenuTests
 		{
 			s.playSound(c);
 		}
-		Assert.Equal(0, playing("jump"));
-		Assert.Equal(1, playing("gem"));
+		Assert.Equal(0, Play.playing("jump"));
+		Assert.Equal(1, Play.playing("gem"));
 		s.playSound("break1");
-		Assert.Equal(1, playing("gem"));
+		Assert.Equal(1, Play.playing("gem"));
 		Host.Run(8);
 		s.playSound("break1");
-		Assert.Equal(2, playing("break1"));
+		Assert.Equal(2, Play.playing("break1"));
 		s.playVoice("pain 1", 1f, 30);
 		s.playVoice("pain 2", 1f, 30);
-		Assert.Equal(0, playing("pain 2"));
+		Assert.Equal(0, Play.playing("pain 2"));
 		Host.Run(30);
 		s.playVoice("pain 2", 1f, 30);
-		Assert.Equal(1, playing("pain 2"));
+		Assert.Equal(1, Play.playing("pain 2"));
 		Assert.True(s.musicIsPlaying);
 		s.fadeOutMusic(0f, 0.2f);
 		Host.Run(5);
@@ -266,12 +266,7 @@ public class MenuTests
 		Host.Step();
 		Assert.False(SoundManager.instance.musicIsPlaying);
 		SoundManager.instance.playSound("gem");
-		Assert.Equal(0, playing("gem"));
-	}
-
-	static int playing(string clip)
-	{
-		return Object.FindObjectsOfType<AudioSource>().Count(a => a.clip != null && a.clip.name == clip);
+		Assert.Equal(0, Play.playing("gem"));
 	}
 
 	[Fact]

@@ -13,11 +13,6 @@ public class RunTests
 
 	static T[] all<T>() where T : Object => Object.FindObjectsOfType<T>();
 
-	static bool played(string clip)
-	{
-		return all<AudioSource>().Any(a => a.clip != null && a.clip.name == clip);
-	}
-
 	static void touch(Component item)
 	{
 		Play.touch(item.gameObject, hero.gameObject);
@@ -52,7 +47,7 @@ public class RunTests
 		Play.dropped();
 		Assert.True(Play.until(() => g.score == 1));
 		Assert.Equal("1", g.scoreText.getStringValue());
-		Assert.True(played("score"));
+		Assert.True(Play.playing("score") > 0);
 		Host.Step();
 		Assert.True(g.scoreText.transform.localScale.x > 1.2f);
 		Host.Run(10);
@@ -238,7 +233,7 @@ public class RunTests
 		Assert.True(Play.until(() => g.chunks[g.currentChunk] == ch, 10));
 		Assert.True(Play.until(() => plain.transform.localPosition.x != x, 62));
 		Assert.True(Play.until(() => plain.transform.localPosition.x == x + 8f * plain.direction, 6));
-		Assert.True(played("crusher"));
+		Assert.True(Play.playing("crusher") > 0);
 		Assert.True(Play.until(() => Camera.main.transform.position.x != 0f, 2));
 		Assert.True(Play.until(() => plain.transform.localPosition.x == x, 80));
 		touch(plain);

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -53,6 +54,12 @@ static class Play
 		Host.Up();
 		Host.Step();
 		return GameController.instance;
+	}
+
+	/// <summary>How many live audio sources hold the named clip.</summary>
+	public static int playing(string clip)
+	{
+		return Object.FindObjectsOfType<AudioSource>().Count(a => a.clip != null && a.clip.name == clip);
 	}
 
 	public static void touch(GameObject target, GameObject other, string message = "OnCollisionEnter2D")

@@ -75,7 +75,7 @@ namespace UnityEngine
 
 		/// <summary>
 		/// Destroys every object, forgets scenes, resources and pending loads, and puts time, input,
-		/// screen, platform and test answers back; PlayerPrefs are read again from their file.
+		/// screen and platform back; PlayerPrefs are read again from their file.
 		/// </summary>
 		public static void Reset()
 		{
@@ -113,7 +113,6 @@ namespace UnityEngine
 			Screen.height = 1136;
 			Application.platform = RuntimePlatform.Android;
 			GUI.lastLabel = null;
-			AndroidJavaClass.answers.Clear();
 			PlayerPrefs.reload();
 		}
 
@@ -246,7 +245,7 @@ namespace UnityEngine
 
 		internal static bool alive(MonoBehaviour b)
 		{
-			return !b.destroyed && !b.gameObject.asset && b.gameObject.activeInHierarchy;
+			return !b.destroyed && b.gameObject.live;
 		}
 
 		internal static void register(Component c)

@@ -102,16 +102,6 @@ namespace UnityEngine
 			get { return (float)Math.Sqrt(x * x + y * y + z * z); }
 		}
 
-		public Vector3 normalized
-		{
-			get
-			{
-				Vector3 v = this;
-				v.Normalize();
-				return v;
-			}
-		}
-
 		public void Normalize()
 		{
 			float m = magnitude;
@@ -120,12 +110,9 @@ namespace UnityEngine
 
 		public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
 		public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
-		public static Vector3 operator -(Vector3 a) { return new Vector3(-a.x, -a.y, -a.z); }
 		public static Vector3 operator *(Vector3 a, float d) { return new Vector3(a.x * d, a.y * d, a.z * d); }
 		public static Vector3 operator *(float d, Vector3 a) { return new Vector3(a.x * d, a.y * d, a.z * d); }
 		public static Vector3 operator /(Vector3 a, float d) { return new Vector3(a.x / d, a.y / d, a.z / d); }
-		public static bool operator ==(Vector3 a, Vector3 b) { return (a - b).sqrMagnitude < 1e-10f; }
-		public static bool operator !=(Vector3 a, Vector3 b) { return !(a == b); }
 
 		public override bool Equals(object o)
 		{
@@ -234,26 +221,6 @@ namespace UnityEngine
 				v.y + q.w * ty + q.z * tx - q.x * tz,
 				v.z + q.w * tz + q.x * ty - q.y * tx);
 		}
-
-		public static bool operator ==(Quaternion a, Quaternion b)
-		{
-			return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w > 0.999999f;
-		}
-
-		public static bool operator !=(Quaternion a, Quaternion b)
-		{
-			return !(a == b);
-		}
-
-		public override bool Equals(object o)
-		{
-			return o is Quaternion q && x.Equals(q.x) && y.Equals(q.y) && z.Equals(q.z) && w.Equals(q.w);
-		}
-
-		public override int GetHashCode()
-		{
-			return HashCode.Combine(x, y, z, w);
-		}
 	}
 
 	public struct Color
@@ -290,14 +257,7 @@ namespace UnityEngine
 
 	public struct Bounds
 	{
-		public Vector3 center;
 		public Vector3 size;
-
-		public Bounds(Vector3 center, Vector3 size)
-		{
-			this.center = center;
-			this.size = size;
-		}
 	}
 
 	public static class Mathf

@@ -88,7 +88,7 @@ namespace UnityEngine
 			List<T> found = new List<T>();
 			foreach (GameObject g in Engine.objects)
 			{
-				if (g.destroyed || g.asset || !g.activeInHierarchy)
+				if (!g.live)
 				{
 					continue;
 				}
@@ -160,6 +160,14 @@ namespace UnityEngine
 				}
 				return true;
 			}
+		}
+
+		/// <summary>
+		/// Not destroyed, not an asset and active in the hierarchy.
+		/// </summary>
+		internal bool live
+		{
+			get { return !destroyed && !asset && activeInHierarchy; }
 		}
 
 		public bool active
@@ -248,7 +256,7 @@ namespace UnityEngine
 
 		public static GameObject Find(string name)
 		{
-			return Engine.objects.Find(g => !g.destroyed && !g.asset && g.name == name && g.activeInHierarchy);
+			return Engine.objects.Find(g => g.live && g.name == name);
 		}
 	}
 

@@ -128,12 +128,11 @@ namespace UnityEngine
 	/// </summary>
 	public class Collider2D : Behaviour
 	{
-		public Vector2 offset;
 		public PhysicsMaterial2D sharedMaterial;
 
 		internal bool live
 		{
-			get { return !destroyed && enabled && !gameObject.asset && gameObject.activeInHierarchy; }
+			get { return !destroyed && enabled && gameObject.live; }
 		}
 
 		public bool OverlapPoint(Vector2 point)
@@ -170,9 +169,10 @@ namespace UnityEngine
 			return cb && a.Length > 0 && inside(a[0], b) || ca && b.Length > 0 && inside(b[0], a);
 		}
 
-		internal Vector2 world(Vector2 local)
+		internal Vector2[] world(params Vector2[] local)
 		{
-			return Transform.apply(transform.world(), local + offset);
+			N.Matrix4x4 m = transform.world();
+			return Array.ConvertAll(local, p => (Vector2)Transform.apply(m, p));
 		}
 
 		internal virtual Vector2[] outline(out bool closed)
@@ -240,7 +240,7 @@ namespace UnityEngine
 			closed = true;
 			float x = size.x / 2;
 			float y = size.y / 2;
-			return new[] { world(new Vector2(-x, -y)), world(new Vector2(x, -y)), world(new Vector2(x, y)), world(new Vector2(-x, y)) };
+			return world(new Vector2(-x, -y), new Vector2(x, -y), new Vector2(x, y), new Vector2(-x, y));
 		}
 	}
 
@@ -250,7 +250,7 @@ namespace UnityEngine
 
 		internal Vector2 center()
 		{
-			return world(Vector2.zero);
+			return world(Vector2.zero)[0];
 		}
 
 		internal float worldRadius()
@@ -281,7 +281,7 @@ namespace UnityEngine
 		internal override Vector2[] outline(out bool closed)
 		{
 			closed = false;
-			return Array.ConvertAll(localPoints, world);
+			return world(localPoints);
 		}
 	}
 
@@ -298,7 +298,7 @@ namespace UnityEngine
 		internal override Vector2[] outline(out bool closed)
 		{
 			closed = true;
-			return Array.ConvertAll(localPoints, world);
+			return world(localPoints);
 		}
 	}
 
@@ -323,14 +323,14 @@ namespace UnityEngine
 		{
 			foreach (Rigidbody2D body in Engine.bodies.ToArray())
 			{
-				if (!body.destroyed && !body.gameObject.asset && body.gameObject.activeInHierarchy)
+				if (!body.destroyed && body.gameObject.live)
 				{
 					body.step(0.02f);
 				}
 			}
 			foreach (DistanceJoint2D joint in Engine.joints.ToArray())
 			{
-				if (!joint.destroyed && joint.enabled && !joint.gameObject.asset && joint.gameObject.activeInHierarchy)
+				if (!joint.destroyed && joint.enabled && joint.gameObject.live)
 				{
 					joint.solve();
 				}

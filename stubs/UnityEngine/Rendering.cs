@@ -1,5 +1,4 @@
 // Plain stand-in of the Unity engine: camera and screen, and plain holders for what renders and sounds.
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -32,7 +31,7 @@ namespace UnityEngine
 			{
 				foreach (Camera c in Engine.cameras)
 				{
-					if (!c.destroyed && c.enabled && !c.gameObject.asset && c.gameObject.CompareTag("MainCamera") && c.gameObject.activeInHierarchy)
+					if (!c.destroyed && c.enabled && c.gameObject.live && c.gameObject.CompareTag("MainCamera"))
 					{
 						return c;
 					}
@@ -83,15 +82,13 @@ namespace UnityEngine
 
 		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
 		{
-			Vector3 size = new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0);
-			return new Sprite { bounds = new Bounds(new Vector3((0.5f - pivot.x) * size.x, (0.5f - pivot.y) * size.y, 0), size) };
+			return new Sprite { bounds = new Bounds { size = new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0) } };
 		}
 	}
 
 	public class Material : Object
 	{
 		public Vector2 mainTextureScale = new Vector2(1, 1);
-		readonly Dictionary<string, object> properties = new Dictionary<string, object>();
 
 		public Material()
 		{
@@ -101,17 +98,14 @@ namespace UnityEngine
 		{
 			name = source.name;
 			mainTextureScale = source.mainTextureScale;
-			properties = new Dictionary<string, object>(source.properties);
 		}
 
 		public void SetTexture(string propertyName, Texture texture)
 		{
-			properties[propertyName] = texture;
 		}
 
 		public void SetFloat(string propertyName, float value)
 		{
-			properties[propertyName] = value;
 		}
 	}
 

@@ -185,15 +185,6 @@ namespace UnityEngine
 			return prefs.ContainsKey(key);
 		}
 
-		/// <summary>
-		/// Also clears the file.
-		/// </summary>
-		public static void DeleteAll()
-		{
-			prefs.Clear();
-			Save();
-		}
-
 		public static void Save()
 		{
 			File.WriteAllLines(FILE, prefs.Select(p => (p.Value is int ? "i\t" : "s\t") + escape(p.Key) + "\t" + escape(Convert.ToString(p.Value, CultureInfo.InvariantCulture))));
@@ -310,12 +301,10 @@ namespace UnityEngine
 	}
 
 	/// <summary>
-	/// Stands in for the Java side: each call is logged; CallStatic&lt;T&gt; answers what a test put
-	/// in answers under the method name, else default(T).
+	/// Stands in for the Java side: each call is logged; CallStatic&lt;T&gt; answers default(T).
 	/// </summary>
 	public class AndroidJavaClass
 	{
-		public static Dictionary<string, object> answers = new Dictionary<string, object>();
 		readonly string className;
 
 		public AndroidJavaClass(string className)
@@ -331,7 +320,7 @@ namespace UnityEngine
 		public T CallStatic<T>(string methodName, params object[] args)
 		{
 			CallStatic(methodName, args);
-			return answers.TryGetValue(methodName, out object answer) ? (T)answer : default(T);
+			return default(T);
 		}
 	}
 }
