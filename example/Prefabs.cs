@@ -225,12 +225,12 @@ static class Prefabs
 		p.pot3DebrisSprites = sprites(6);
 		p.chestDebrisSprites = sprites(3);
 		p.lockDebrisSprites = sprites(2);
-		p.chainPrefs = many(4, i => chain("chain " + (i + 1), 4 + i, 0.7f));
-		p.shacklePrefs = many(4, i => chain("shackle " + (i + 1), 3 + i, 0.6f));
-		p.topRopePrefs = many(4, i => chain("top rope " + (i + 1), 4 + i, 0.7f));
-		p.backRopePrefs = many(4, i => chain("back rope " + (i + 1), 4 + i, 0.7f));
-		p.topGoopPrefs = many(4, i => chain("top goop " + (i + 1), 3 + i, 0.5f, goo: true));
-		p.backGoopPrefs = many(4, i => chain("back goop " + (i + 1), 3 + i, 0.5f, goo: true));
+		p.chainPrefs = many(4, i => chain("chain " + (i + 1), 4 + i, 0.7f, onWall: true));
+		p.shacklePrefs = many(4, i => chain("shackle " + (i + 1), 3 + i, 0.6f, onWall: true));
+		p.topRopePrefs = many(4, i => chain("top rope " + (i + 1), 4 + i, 0.7f, onWall: true));
+		p.backRopePrefs = many(4, i => chain("back rope " + (i + 1), 4 + i, 0.7f, onWall: true));
+		p.topGoopPrefs = many(4, i => chain("top goop " + (i + 1), 3 + i, 0.5f, goo: true, onWall: true));
+		p.backGoopPrefs = many(4, i => chain("back goop " + (i + 1), 3 + i, 0.5f, goo: true, onWall: true));
 		GameObject wallBit = spr("score chain wall bit", null);
 		p.scoreChainPrefs = new[] { chain("score chain long", 9, 2.8f, 24.6f, wallBit), chain("score chain short", 9, 0.65f, 5.4f, wallBit) };
 		return go;
@@ -350,9 +350,10 @@ static class Prefabs
 
 	/// <summary>
 	/// A LinkedChain (GoopDrip when goo) with n links; the first two are set and the rest left null
-	/// for LinkedChain to clone. A GAP makes it a score chain hung across an opening.
+	/// for LinkedChain to clone. A GAP makes it a score chain hung across an opening; one hung on a
+	/// wall (onWall) is anchored to its edge, so that it follows the wall as it swells.
 	/// </summary>
-	static GameObject chain(string name, int n, float length, float gap = 0f, GameObject wallBit = null, bool goo = false)
+	static GameObject chain(string name, int n, float length, float gap = 0f, GameObject wallBit = null, bool goo = false, bool onWall = false)
 	{
 		GameObject go = obj(name);
 		LinkedChain c = goo ? go.AddComponent<GoopDrip>() : go.AddComponent<LinkedChain>();
@@ -363,6 +364,7 @@ static class Prefabs
 		c.GAP = gap;
 		c.scoreChainWallBit_pref = wallBit;
 		c.isGoo = goo;
+		c.createAttachedItem = onWall;
 		c.checkCollisions = true;
 		return go;
 	}

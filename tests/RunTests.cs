@@ -123,6 +123,35 @@ public class RunTests
 	}
 
 	[Fact]
+	public void holdingAgainstASideWallsInnerEdgeJumpsOffIt()
+	{
+		Play.dropped();
+		Chunk ch = build("ch_MM_12");
+		// The right wall's inner edge, x 12.1, whose ends are the wall's only vertices that move.
+		Vector3 edge = ch.transform.position + new Vector3(11.4f, -20f);
+		put(edge);
+		Assert.True(Play.until(() => g.chunks[g.currentChunk] == ch, 5));
+		put(edge, new Vector2(5f, 0f));
+		Host.Down();
+		Assert.True(Play.until(() => hero.GetComponent<Rigidbody2D>().velocity.x < -20f, 3));
+		Assert.Equal(0, Play.count("[error]"));
+	}
+
+	[Fact]
+	public void aChainHungOnTheCeilingFollowsItAsItSwells()
+	{
+		Play.start();
+		LinkedChain c = all<LinkedChain>().First(x => x.getAttachedItem() != null && x.GAP == 0);
+		Transform anchor = c.getAttachedItem().transform;
+		Host.Run(20);
+		float y = anchor.position.y;
+		Host.Down();
+		Host.Run(12);
+		Assert.Equal(y - 2f, anchor.position.y, 1);
+		Assert.True(c.sections_go[0].transform.position.y < y - 1.5f);
+	}
+
+	[Fact]
 	public void aHiddenSpikeKillsOnlyWhileItsWallSwells()
 	{
 		Play.dropped();
