@@ -8,13 +8,25 @@ public class GameServices : MonoBehaviour
 
 	public static void UseAppleAds () {}
 
-	public static void StartGoogleAnalytics (string trackingId) {}
+	public static void StartGoogleAnalytics (string trackingId)
+	{
+		new AndroidJavaClass(packageName + ".Main").CallStatic("startGoogleAnalytics", trackingId);
+	}
 
-	public static void TrackEvent (string category, string action, string label) {}
+	public static void TrackEvent (string category, string action, string label)
+	{
+		new AndroidJavaClass(packageName + ".Main").CallStatic("trackEvent", category, action, label);
+	}
 
-	public static void TrackEventWithValue (string category, string action, string label, double value) {}
+	public static void TrackEventWithValue (string category, string action, string label, double value)
+	{
+		new AndroidJavaClass(packageName + ".Main").CallStatic("trackEventWithValue", category, action, label, value);
+	}
 
-	public static void TrackScreenView (string screenName) {}
+	public static void TrackScreenView (string screenName)
+	{
+		new AndroidJavaClass(packageName + ".Main").CallStatic("trackScreenView", screenName);
+	}
 
 	//INTERSTITIALS -------------------------------
 
@@ -50,16 +62,19 @@ public class GameServices : MonoBehaviour
 
 	public static void SocialShareWithScreenshot (string service, string message)
 	{
+		new AndroidJavaClass(packageName + ".Main").CallStatic("socialShareWithScreenshot", service, message);
 	}
 
 	public static void TakeScreenShotForSharing ()
 	{
+		new AndroidJavaClass(packageName + ".Main").CallStatic("takeScreenShotForSharing");
 	}
 
 	//GPGS --------------------------------------
 
 	public static void GooglePlayServicesUserSignIn ()
 	{
+		new AndroidJavaClass(packageName + ".Main").CallStatic("googlePlayServicesUserSignIn");
 	}
 	
 	public static void SubmitScore (string leaderboardId, int score)
@@ -72,6 +87,7 @@ public class GameServices : MonoBehaviour
 
 	public static void ReportAchievement (string achievementId)
 	{
+		new AndroidJavaClass(packageName + ".Main").CallStatic("reportAchievement", achievementId);
 	}
 
 	public static void ShowAchievements ()
@@ -85,6 +101,7 @@ public class GameServices : MonoBehaviour
 
 	public static void ForceSignIn ()
 	{
+		new AndroidJavaClass(packageName + ".Main").CallStatic("forceSignIn");
 	}
 	
 	public static void ForceSignOut ()
@@ -100,6 +117,7 @@ public class GameServices : MonoBehaviour
 	
   	public static void FetchInAppProducts ()
 	{
+		new AndroidJavaClass(packageName + ".Main").CallStatic("fetchInAppProducts");
 	}
 	
 	
@@ -119,13 +137,14 @@ public class GameServices : MonoBehaviour
 
 	public static bool IsAppInstalled (string appPackageName)
 	{
-		return false;
+		return new AndroidJavaClass(packageName + ".Main").CallStatic<bool>("isAppInstalled", appPackageName);
 	}	
 	
 	//VIDEO ADS -------------------------------
 
 	public static void LoadVideoAd(string adId)
 	{
+		new AndroidJavaClass(packageName + ".Main").CallStatic("loadVideoAd", adId);
 	}	
 	
 	public static void ShowVideoAd()

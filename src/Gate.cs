@@ -10,10 +10,6 @@ public class Gate : MonoBehaviour
 
 	public void open()
 	{
-		if (openTimer > 0)
-		{
-			return;
-		}
 		GetComponent<BoxCollider2D>().enabled = false;
 		openTimer = 1;
 	}

@@ -7,8 +7,7 @@ public class GlobalSettings
 {
 	public const bool AMAZON = false;
 	/// <summary>
-	/// The editor's short template list registers no end-of-theme or theme-4 template, so a run or
-	/// save mode on it breaks: builds answer false.
+	/// Whether this is the editor's build; a published build is not.
 	/// </summary>
 	public const bool EDITOR_BUILD = false;
 

@@ -42,7 +42,7 @@ public class HiddenSpike : AttachedItem
 
 	void OnCollisionEnter2D(Collision2D coll)
 	{
-		if (isOut && coll.gameObject.tag == "Player")
+		if (coll.gameObject.tag == "Player")
 		{
 			GameController.instance.character.die();
 		}

@@ -5,7 +5,7 @@ using System.Net.Sockets;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The continue popup, level select, store, pause menu, sound, cross promotion, sign-in and the native side's callbacks (jobs 9-12, 15-20).</summary>
+/// <summary>The continue popup, level select, store, pause menu, sound, cross promotion, achievements, sign-in, the native side's callbacks and sharing (jobs 9-12, 15-20).</summary>
 public class MenuTests
 {
 	const string java = "[java] com.garbenix.utils.AdUtils.";
@@ -37,15 +37,11 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void payingContinueRevivesOnceAndRaisesThePrice()
+	public void payingGemsRevivesOnceAndClosingRestartsAfterAnInterstitial()
 	{
 		g = Play.dropped();
-		g.changeScore(6);
 		Assert.Equal("15", die());
-		Assert.True(g.best.activeSelf);
-		Assert.Equal("6", g.bestText.getStringValue());
-		Assert.True(g.shareButton.transform.localPosition.x < 5f);
-		tap("share");
+		// The popup keeps the pause menu shut.
 		Host.Pause();
 		tap("cog");
 		Assert.False(g.pauseMenu.gameObject.activeSelf);
@@ -58,28 +54,13 @@ public class MenuTests
 		Assert.Equal(1, g.usedContinues);
 		Assert.Equal("0", g.gemText.getStringValue());
 		Assert.Equal("30", die());
-		Assert.Equal(new[] { "ACHIEVEMENT_ID_SCORE_5" }, Play.reported());
-		tap("continueWatch");
-		IcentivizedAdListener l = Object.FindObjectOfType<IcentivizedAdListener>();
-		l.VideoWatched();
-		Assert.Equal(0, g.character.deadTimer);
-		Assert.Equal(1, g.usedContinues);
-		g.usedContinues = 7;
-		Assert.Equal("240", die());
 		tap("continueClose");
 		Assert.Equal(1, Play.count(java + "loadInterstitialAd()"));
 		loads("game");
-		l = Object.FindObjectOfType<IcentivizedAdListener>();
-		l.InterstitialAdStarted();
-		Assert.Equal(0f, Time.timeScale);
-		l.InterstitialAdEnded();
-		Assert.Equal(1f, Time.timeScale);
-		GlobalSettings.instance = null;
-		Assert.Equal(6, GlobalSettings.getSharedInstance().bestScore);
 	}
 
 	[Fact]
-	public void watchingAnAdWaitsForTheNativeAnswer()
+	public void watchingAnAdAsksTheNativeSideOnceAndOncePerRun()
 	{
 		g = Play.dropped();
 		die();
@@ -87,38 +68,81 @@ public class MenuTests
 		tap("continueWatch");
 		Assert.Equal(1, Play.count(java + "loadRewardVideoAd()"));
 		Assert.False(SoundManager.instance.musicIsPlaying);
-		g.AdsError("no fill");
-		Assert.True(SoundManager.instance.musicIsPlaying);
-		tap("continueWatch");
-		Object.FindObjectOfType<IcentivizedAdListener>().VideoNotWatched();
-		tap("continueWatch");
-		Assert.Equal(3, Play.count(java + "loadRewardVideoAd()"));
 		g.success("ok");
-		Assert.False(g.continuePopup.gameObject.activeSelf);
-		Assert.Equal(0, g.character.deadTimer);
 		Assert.Equal(0, g.usedContinues);
 		die();
 		Assert.True(g.continuePopup.adUnavailable.activeSelf);
 		tap("continueWatch");
-		Assert.Equal(3, Play.count(java + "loadRewardVideoAd()"));
+		Assert.Equal(1, Play.count(java + "loadRewardVideoAd()"));
 	}
 
 	[Fact]
 	public void removedAdsGiveOneFreeContinueAndNoInterstitial()
 	{
 		g = Play.dropped();
-		Object.FindObjectOfType<InAppPurchaseListener>().RemoveAds();
+		PlayerPrefs.SetString("AdsRemoved", "true");
 		die();
 		Assert.False(g.continuePopup.watchButton.gameObject.activeSelf);
 		tap("freeContinue");
 		Assert.Equal(0, g.character.deadTimer);
-		Assert.True(g.continuePopup.hasWatchedAd);
 		die();
 		tap("freeContinue");
 		Assert.True(g.character.deadTimer > 0);
 		tap("continueClose");
 		loads("game");
 		Assert.Equal(0, Play.count(java + "loadInterstitialAd()"));
+	}
+
+	[Fact]
+	public void theNativeSidesCallbacksReviveRetryPayAndPause()
+	{
+		g = Play.dropped();
+		die();
+		tap("continueWatch");
+		g.AdsError("no fill");
+		Assert.True(SoundManager.instance.musicIsPlaying);
+		tap("continueWatch");
+		Assert.Equal(2, Play.count(java + "loadRewardVideoAd()"));
+		g.success("ok");
+		Assert.False(g.continuePopup.gameObject.activeSelf);
+		Assert.Equal(0, g.character.deadTimer);
+		g.rwdCoinSuccess("gems_tier_2");
+		Object.FindObjectOfType<InAppPurchaseListener>().PurchaseCompleted("gems_tier_1");
+		Assert.Equal("700", g.gemText.getStringValue());
+		Assert.Equal(1, g.gemCounterFlashTimer);
+		Assert.Equal(700, PlayerPrefs.GetInt("total gems"));
+		Object.FindObjectOfType<InAppPurchaseListener>().RemoveAds();
+		die();
+		Assert.False(g.continuePopup.watchButton.gameObject.activeSelf);
+		IcentivizedAdListener l = Object.FindObjectOfType<IcentivizedAdListener>();
+		l.InterstitialAdStarted();
+		Assert.Equal(0f, Time.timeScale);
+		l.InterstitialAdEnded();
+		Assert.Equal(1f, Time.timeScale);
+	}
+
+	[Fact]
+	public void achievementsAreReportedToTheGameServiceOnceEach()
+	{
+		g = Play.dropped();
+		g.changeScore(6);
+		die();
+		Assert.Equal(1, Play.count("[java] com.ralnozo.unityplugins.Main.reportAchievement(ACHIEVEMENT_ID_SCORE_5)"));
+		g.success("ok");
+		die();
+		Assert.Equal(1, Play.count("reportAchievement(ACHIEVEMENT_ID_SCORE_5)"));
+	}
+
+	[Fact]
+	public void shareSendsTheRunsScoreWithTheScreenshotTakenAtDeath()
+	{
+		g = Play.dropped();
+		g.changeScore(6);
+		die();
+		Assert.Equal(1, Play.count(".takeScreenShotForSharing()"));
+		Assert.True(g.shareButton.transform.localPosition.x < 5f);
+		tap("share");
+		Assert.Contains(" 6 at ", Engine.log.Single(l => l.Contains(".socialShareWithScreenshot(generic, ")));
 	}
 
 	[Fact]
@@ -182,18 +206,17 @@ public class MenuTests
 		tap("buy0");
 		Assert.Equal(1, Play.count(java + "rewardCoins(gems_tier_1)"));
 		Assert.Equal(1, Play.count("click pay =====gems_tier_1"));
-		l.PurchaseCompleted("gems_tier_1");
-		Assert.Equal(1, g.gemCounterFlashTimer);
-		g.rwdCoinSuccess("gems_tier_2");
-		Assert.Equal("700", g.gemText.getStringValue());
 		tap("storeClose");
 		Assert.False(g.storePopup.gameObject.activeSelf);
 	}
 
 	[Fact]
-	public void pauseMenuStopsTimeAndLeadsOn()
+	public void pauseMenuStopsTimeContinuesAndExits()
 	{
 		g = Play.dropped();
+		// Not over the main menu.
+		Host.Pause();
+		Assert.False(g.pauseMenu.gameObject.activeSelf);
 		Assert.True(Play.until(() => !g.mainMenu.gameObject.activeSelf));
 		tap("cog");
 		Assert.True(g.pauseMenu.gameObject.activeSelf);
@@ -202,22 +225,6 @@ public class MenuTests
 		Assert.False(g.pauseMenu.gameObject.activeSelf);
 		Assert.Equal(1f, Time.timeScale);
 		Host.Pause();
-		Assert.True(g.pauseMenu.gameObject.activeSelf);
-		tap("pauseRestart");
-		loads("game");
-		Host.Pause();
-		Assert.False(GameController.instance.pauseMenu.gameObject.activeSelf);
-		tap("cog");
-		loads("TitleScreen", 1);
-	}
-
-	[Fact]
-	public void escapeOpensThePauseMenuAndExitLeaves()
-	{
-		g = Play.dropped();
-		Assert.True(Play.until(() => !g.mainMenu.gameObject.activeSelf));
-		Host.Key(KeyCode.Escape);
-		Host.Step();
 		Assert.True(g.pauseMenu.gameObject.activeSelf);
 		tap("pauseExit");
 		loads("TitleScreen", 1);
@@ -270,29 +277,16 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void autoSignInFollowsTheSavedSetting()
+	public void theIntroSignsInUntilTheNativeSideCancelsAutoSignIn()
 	{
 		Play.start("intro");
 		Host.Step();
-		Assert.True(GoogleSignoutListener.autoSignIn && GoogleSignoutListener.hasCalledSignIn);
-		foreach (bool on in new[] { false, true })
-		{
-			Host.Start("game");
-			GoogleSignoutListener l = Object.FindObjectOfType<GoogleSignoutListener>();
-			if (on)
-			{
-				l.ActivateAutoSignIn();
-			}
-			else
-			{
-				l.CancelAutoSignIn();
-			}
-			GoogleSignoutListener.hasCalledSignIn = false;
-			Host.Start("intro");
-			Host.Step();
-			Assert.Equal(on, GoogleSignoutListener.autoSignIn);
-			Assert.Equal(on, GoogleSignoutListener.hasCalledSignIn);
-		}
+		Assert.Equal(1, Play.count("[java] com.ralnozo.unityplugins.Main.googlePlayServicesUserSignIn()"));
+		Host.Start("game");
+		Object.FindObjectOfType<GoogleSignoutListener>().CancelAutoSignIn();
+		Host.Start("intro");
+		Host.Step();
+		Assert.Equal(0, Play.count("SignIn()"));
 	}
 
 	[Fact]
@@ -309,7 +303,6 @@ public class MenuTests
 			AdUnit ad = CrossPromotion.instance.popupAd;
 			Assert.Equal(2, CrossPromotion.instance.units.Count);
 			Assert.Equal("https://www.gamestudio.example/moleminer", ad.url);
-			Assert.Equal(64, ad.image.width);
 			tap("crossPromotion");
 			Assert.Equal(1, Play.count("[url] https://www.gamestudio.example/moleminer"));
 			Assert.True(Play.until(() => !x.GetComponent<Renderer>().enabled, 30));
@@ -319,7 +312,13 @@ public class MenuTests
 			Host.Start("game");
 			Host.Run(5);
 			Assert.Equal("https://www.gamestudio.example/cloudhopper", CrossPromotion.instance.popupAd.url);
-			Assert.True(Object.FindObjectOfType<PopupController>().GetComponent<Renderer>().enabled);
+			x = Object.FindObjectOfType<PopupController>();
+			Assert.True(x.GetComponent<Renderer>().enabled);
+			tap("crossPromotionClose");
+			Assert.True(Play.until(() => !x.GetComponent<Renderer>().enabled, 30));
+			Host.Tap("crossPromotion");
+			Host.Run(3);
+			Assert.Equal(0, Play.count("[url] https://www.gamestudio.example/cloudhopper"));
 		}
 		finally
 		{

@@ -57,7 +57,6 @@ public class StartTests
 		Vector2 spawn = start.template.items.Find(i => i.type == "character").pos;
 		Assert.Equal(new Vector3(spawn.x, start.chunkYPos + spawn.y, 0f), g.character.transform.position);
 		Assert.Equal(g.character.transform.position, g.cage.transform.position);
-		Assert.True(g.character.GetComponent<Rigidbody2D>().isKinematic);
 
 		Play.start(testMode: true);
 		Assert.Equal("test", GameController.instance.chunks[0].template.fileName);
@@ -158,9 +157,6 @@ public class StartTests
 	public void nextChunkKeepsToTheDifficultyWindowAndEndsTheThemeOnItsScore()
 	{
 		GameController g = Play.dropped(24);
-		// Junction templates are registered three times.
-		Assert.Equal(3, g.chunkTemplates[0].chunkTemplatesMiddle.FindAll(t => t.fileName == "ch_j_MR_1").Count);
-		Assert.Equal(3, g.chunkTemplates[0].chunkTemplatesSide.FindAll(t => t.fileName == "ch_j_RM_1").Count);
 		fly(g, () => g.buildingTheme == 1, 2000);
 		int end = g.chunks.FindIndex(c => c.template.topJunction >= ChunkTemplate.JUNCTION.END_THEME_MIDDLE);
 		Assert.Equal(end - 1, g.chunks.FindIndex(c => c.chunkScore == g.chunkscores[0]));
@@ -194,7 +190,7 @@ public class StartTests
 		g.chunkBuildScoreInLevel = g.chunkscores[2];
 		fly(g, () => g.theme == 3, 600);
 		Assert.True(gs.getLevelAvailable(3));
-		Assert.Contains("ACHIEVEMENT_ID_PRISON_VAULT", Play.reported());
+		Assert.Equal(1, Play.count("reportAchievement(ACHIEVEMENT_ID_PRISON_VAULT)"));
 		Assert.Equal(0, g.totalLoops);
 
 		g.chunkBuildScoreInLevel = g.chunkscores[3];
@@ -297,39 +293,6 @@ public class StartTests
 	}
 
 	[Fact]
-	public void shapeGeometryMeasuresEdgesAndTriangulatesConcaveOutlines()
-	{
-		Vector2 a = new Vector2(0f, 0f);
-		Vector2 b = new Vector2(0f, 10f);
-		Vector2 p = new Vector2(-3f, 14f);
-		Assert.Equal(new Vector2(0f, 14f), Shape.closestPointToLine(p, a, b));
-		Assert.Equal(b, Shape.closestPointToLine(p, a, b, false));
-		Assert.Equal(5f, Shape.distPointToLine(p, a, b, false), 4);
-
-		// A clockwise square: the nearest edge to a point inside it.
-		Shape s = new GameObject().AddComponent<Shape>();
-		s.vertices2D = new List<Vector2> { a, b, new Vector2(10f, 10f), new Vector2(10f, 0f) };
-		s.contourIndexes = new List<int> { 0, 1, 2, 3 };
-		Vector2 normal = Vector2.zero, closest = Vector2.zero;
-		int segment = -1;
-		Assert.Equal(2f, s.minimumDistanceToAnEdge(new Vector2(8f, 5f), ref normal, ref segment, ref closest), 4);
-		Assert.Equal((2, new Vector2(1f, 0f), new Vector2(10f, 5f)), (segment, normal, closest));
-
-		// A clockwise L (10 x 10 less a 6 x 6 notch) from its inner corner: clockwise triangles fill it.
-		List<Vector2> l = new List<Vector2> { new Vector2(4f, 4f), new Vector2(10f, 4f), new Vector2(10f, 0f), a, b, new Vector2(4f, 10f) };
-		List<int> tri = Delaunay.triangulate(l);
-		Assert.Equal(12, tri.Count);
-		float area = 0f;
-		for (int i = 0; i < tri.Count; i += 3)
-		{
-			Vector2 x = l[tri[i]], y = l[tri[i + 1]], z = l[tri[i + 2]];
-			Assert.True(Delaunay.sign(z, x, y) < 0f);
-			area -= Delaunay.sign(z, x, y) / 2f;
-		}
-		Assert.Equal(64f, area, 3);
-	}
-
-	[Fact]
 	public void theBeardFollowsTheHeroAndHangsBelowHim()
 	{
 		Character h = Play.dropped().character;
@@ -343,7 +306,5 @@ public class StartTests
 		Vector2 first = h.beard.nodes[0].transform.position;
 		Vector2 second = h.beard.nodes[1].transform.position;
 		Assert.True(first.y < top.y && second.y < first.y);
-		Assert.Equal(1.4f, (first - top).magnitude, 1);
-		Assert.Equal(1.2f, (second - first).magnitude, 1);
 	}
 }

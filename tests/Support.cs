@@ -18,15 +18,9 @@ static class Play
 	{
 		File.Delete("PlayerPrefs.txt");
 		StorePopup.tierPrices.Clear();
-		reported().Clear();
+		((List<string>)typeof(Achievements).GetField("reported", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
 		GoogleSignoutListener.hasCalledSignIn = false;
 		Host.Start(scene, seed, platform, saveMode, testMode);
-	}
-
-	/// <summary>The achievement keys reported to the game service in this session.</summary>
-	public static List<string> reported()
-	{
-		return (List<string>)typeof(Achievements).GetField("reported", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 	}
 
 	/// <summary>How many printed lines contain the text.</summary>

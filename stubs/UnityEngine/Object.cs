@@ -206,11 +206,6 @@ namespace UnityEngine
 			return default(T);
 		}
 
-		public Component GetComponent(Type type)
-		{
-			return components.Find(type.IsInstanceOfType);
-		}
-
 		public T GetComponentInParent<T>()
 		{
 			for (Transform t = transform; t != null; t = t.parentTransform)
@@ -241,17 +236,6 @@ namespace UnityEngine
 				Engine.awake(b);
 			}
 			return c;
-		}
-
-		public void SendMessage(string method, object value = null)
-		{
-			foreach (Component c in components.ToArray())
-			{
-				if (c is MonoBehaviour b && Engine.alive(b))
-				{
-					Engine.call(b, method, value);
-				}
-			}
 		}
 
 		public static GameObject Find(string name)
