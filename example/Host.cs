@@ -292,6 +292,8 @@ public static class Host
 			open.Add("cross promotion popup");
 		}
 		s.Add("[summary] open: " + (open.Count == 0 ? "none" : string.Join(", ", open)));
+		AudioSource music = System.Array.Find(Object.FindObjectsOfType<AudioSource>(), a => a.clip != null && SoundManager.instance.musics.ContainsValue(a.clip));
+		s.Add("[summary] music " + (music == null ? "none" : music.clip.name + " at " + music.volume.ToString("0.##")) + ", echo " + (Camera.main.GetComponent<AudioReverbFilter>() != null ? "on" : "off"));
 		return s;
 	}
 }

@@ -266,14 +266,31 @@ public class MenuTests
 		s.removeReverbFilter();
 		Host.Step();
 		Assert.Null(Camera.main.GetComponent<AudioReverbFilter>());
+		Assert.NotEqual(0, Play.count("[sound] "));
 		PlayerPrefs.SetInt("music enabled", 0);
 		PlayerPrefs.SetInt("sfx enabled", 0);
 		PlayerPrefs.Save();
 		Host.Start("game");
-		Host.Step();
-		Assert.False(SoundManager.instance.musicIsPlaying);
-		SoundManager.instance.playSound("gem");
-		Assert.Equal(0, Play.playing("gem"));
+		Host.Down();
+		Host.Run(60);
+		Assert.Equal(0, Play.count("[sound]"));
+	}
+
+	[Fact]
+	public void aFunnelPutsTheEchoOnAndFarBelowItTakesItOffWithTheMusicBack()
+	{
+		g = Play.dropped();
+		g.chunkBuildScoreInLevel = g.chunkscores[0];
+		System.Func<AudioReverbFilter> echo = () => Camera.main.GetComponent<AudioReverbFilter>();
+		Play.fly(g, () => echo() != null, 1500);
+		Funnel f = Object.FindObjectOfType<Funnel>();
+		AudioSource music = Object.FindObjectsOfType<AudioSource>().Single(a => a.clip != null && a.clip.name == "game");
+		Assert.True(Play.until(() => music.volume == 0.22f, 30));
+		Play.fly(g, () => echo() == null, 300);
+		Assert.InRange(f.transform.position.y - g.character.transform.position.y, 94f, 95f);
+		Assert.True(Play.until(() => music.volume == 0.8f, 20));
+		// The funnel's last step, the new level's title, still runs on a fast drop.
+		Play.fly(g, () => g.levelTitle.activeSelf, 30);
 	}
 
 	[Fact]

@@ -6,23 +6,6 @@ using Xunit;
 
 public class StartTests
 {
-	/// <summary>The game's fly-around mode (key K, kinematic): the hero drops through everything.</summary>
-	static void fly(GameController g, Func<bool> done, int frames)
-	{
-		Rigidbody2D body = g.character.GetComponent<Rigidbody2D>();
-		if (!body.isKinematic)
-		{
-			Host.Key(KeyCode.K);
-			Host.Step();
-		}
-		for (int i = 0; i < frames && !done(); i++)
-		{
-			body.velocity = new Vector2(0f, -38f);
-			Host.Step();
-		}
-		Assert.True(done());
-	}
-
 	static void tap()
 	{
 		Host.Down();
@@ -157,7 +140,7 @@ public class StartTests
 	public void nextChunkKeepsToTheDifficultyWindowAndEndsTheThemeOnItsScore()
 	{
 		GameController g = Play.dropped(24);
-		fly(g, () => g.buildingTheme == 1, 2000);
+		Play.fly(g, () => g.buildingTheme == 1, 2000);
 		int end = g.chunks.FindIndex(c => c.template.topJunction >= ChunkTemplate.JUNCTION.END_THEME_MIDDLE);
 		Assert.Equal(end - 1, g.chunks.FindIndex(c => c.chunkScore == g.chunkscores[0]));
 		Assert.Equal("ch_t2_ML_start", g.chunks[end + 1].template.fileName);
@@ -188,13 +171,13 @@ public class StartTests
 		Assert.True(Play.until(() => !g.character.GetComponent<Rigidbody2D>().isKinematic, 60));
 		Host.Up();
 		g.chunkBuildScoreInLevel = g.chunkscores[2];
-		fly(g, () => g.theme == 3, 600);
+		Play.fly(g, () => g.theme == 3, 600);
 		Assert.True(gs.getLevelAvailable(3));
 		Assert.Equal(1, Play.count("reportAchievement(ACHIEVEMENT_ID_PRISON_VAULT)"));
 		Assert.Equal(0, g.totalLoops);
 
 		g.chunkBuildScoreInLevel = g.chunkscores[3];
-		fly(g, () => Engine.scene == "ending", 900);
+		Play.fly(g, () => Engine.scene == "ending", 900);
 		// The ending hands back to the game at its step 800.
 		int from = Engine.frame;
 		Assert.True(Play.until(() => Engine.scene == "game", 810));

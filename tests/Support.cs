@@ -50,6 +50,23 @@ static class Play
 		return GameController.instance;
 	}
 
+	/// <summary>The game's fly-around mode (key K, kinematic): the hero drops through everything.</summary>
+	public static void fly(GameController g, System.Func<bool> done, int frames)
+	{
+		Rigidbody2D body = g.character.GetComponent<Rigidbody2D>();
+		if (!body.isKinematic)
+		{
+			Host.Key(KeyCode.K);
+			Host.Step();
+		}
+		for (int i = 0; i < frames && !done(); i++)
+		{
+			body.velocity = new Vector2(0f, -38f);
+			Host.Step();
+		}
+		Assert.True(done());
+	}
+
 	/// <summary>How many live audio sources hold the named clip.</summary>
 	public static int playing(string clip)
 	{

@@ -261,12 +261,15 @@ namespace UnityEngine
 		public bool loop;
 		public float time;
 
+		/// <summary>Prints the clip played, its volume and whether it loops.</summary>
 		public void Play()
 		{
+			Engine.Print("[sound] " + (clip != null ? clip.name : "no clip") + " at " + volume.ToString("0.##") + (loop ? ", loop" : ""));
 		}
 
 		public void Stop()
 		{
+			Engine.Print("[sound] stop " + (clip != null ? clip.name : "no clip"));
 		}
 	}
 
