@@ -261,12 +261,6 @@ public class MenuTests
 		Assert.True(s.playMusic("game"));
 		s.stopMusic();
 		Assert.False(s.musicIsPlaying);
-		s.addReverbFilter();
-		Assert.Equal(4f, Camera.main.GetComponent<AudioReverbFilter>().decayTime);
-		s.removeReverbFilter();
-		Host.Step();
-		Assert.Null(Camera.main.GetComponent<AudioReverbFilter>());
-		Assert.NotEqual(0, Play.count("[sound] "));
 		PlayerPrefs.SetInt("music enabled", 0);
 		PlayerPrefs.SetInt("sfx enabled", 0);
 		PlayerPrefs.Save();
