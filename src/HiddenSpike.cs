@@ -14,7 +14,6 @@ public class HiddenSpike : AttachedItem
 	BoxCollider2D col;
 	Vector3 hiddenPos;
 	float offset;
-	bool isOut;
 
 	public static HiddenSpike create(float x, float y, float rotation, Chunk chunk, Shape shape)
 	{
@@ -32,7 +31,7 @@ public class HiddenSpike : AttachedItem
 	public override void FixedUpdate()
 	{
 		base.FixedUpdate();
-		isOut = shape.inflateTimer > 0;
+		bool isOut = shape.inflateTimer > 0;
 		col.enabled = isOut;
 		// Out in 3 steps, back in 8.
 		offset += isOut ? LENGTH / 3 : -LENGTH / 8;
