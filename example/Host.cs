@@ -43,6 +43,11 @@ public static class Host
 			Engine.LoadScene("game");
 		}
 		Engine.LoadScene(scene);
+		if (scene == "game")
+		{
+			// The title screen's fadeIn leaves the transition on for the game to play out.
+			Transition.instance.gameObject.SetActive(true);
+		}
 	}
 
 	/// <summary>

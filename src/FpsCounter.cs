@@ -32,8 +32,8 @@ public class FpsCounter : MonoBehaviour
 		style.normal.textColor = new Color (1.0f, 1.0f, 1.0f, 1.0f);
 		
 		
-		float msec = Time.deltaTime * 1000.0f;
-		float fps = 1.0f / Time.deltaTime;
+		float msec = deltaTime * 1000.0f;
+		float fps = 1.0f / deltaTime;
 		string text = String.Format("{0} fps", (int)fps);
 		
 		GUI.Label(rect, text, style);

@@ -249,9 +249,9 @@ public class MainMenu : MonoBehaviour
 		{
 			haloTimer ++;
 			float f;
-			// Halo value goes up from 0 to 1.27 over 19 ticks, down to 0 at tick 30, then starts
+			// Halo value goes up from 0 to 1 over 15 ticks, down to 0 at tick 30, then starts
 			// again.
-			if (haloTimer < 20)
+			if (haloTimer < 15)
 			{
 				f = haloTimer / 15.0f;
 			}

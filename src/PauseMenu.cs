@@ -44,9 +44,6 @@ public class PauseMenu : MonoBehaviour {
 
 	public bool isOpen()
 	{
-		// Every call also pauses the game through AdUtils, so even a plain state check has this
-		// side effect.
-		AdUtils.pauseGame();
 		return gameObject.activeInHierarchy;
 	}
 

@@ -121,7 +121,7 @@ public class PopupController : MonoBehaviour
 		SpriteRenderer renderer = (GetComponent<Renderer>() as SpriteRenderer);
 		renderer.color = new Color(1,1,1, 1 * value);
 		
-		if (value < 1)
+		if (value < 0.99f)
 		{
 			closeButton.GetComponent<SpriteRenderer>().enabled = false;
 	
@@ -138,7 +138,7 @@ public class PopupController : MonoBehaviour
 	private void SetOverlayColor(Color color)
 	{
 		SpriteRenderer renderer = (overlay.GetComponent<Renderer>() as SpriteRenderer);
-		renderer.color = new Color (0,0,0,0.75f);
+		renderer.color = color;
 	}
 
 }

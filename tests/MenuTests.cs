@@ -178,6 +178,9 @@ public class MenuTests
 		Assert.Equal(50, s.totalGems);
 		Assert.Equal(2, s.selectedLevel);
 		m = GameController.instance.mainMenu;
+		// The halo in play pulses up to full and back, never past it.
+		Assert.True(m.halo.activeSelf);
+		Assert.False(Play.until(() => m.halo.GetComponent<SpriteRenderer>().color.a > 1f, 30));
 		tap("levelRight");
 		tap("levelRight");
 		Assert.Equal(0, m.selectedLevel);
@@ -217,13 +220,18 @@ public class MenuTests
 		// Not over the main menu.
 		Host.Pause();
 		Assert.False(g.pauseMenu.gameObject.activeSelf);
-		Assert.True(Play.until(() => !g.mainMenu.gameObject.activeSelf));
+		Assert.True(Play.until(() => !g.mainMenu.gameObject.activeSelf && !Transition.instance.isPlaying()));
 		tap("cog");
 		Assert.True(g.pauseMenu.gameObject.activeSelf);
 		Assert.Equal(0f, Time.timeScale);
 		tap("pauseContinue");
 		Assert.False(g.pauseMenu.gameObject.activeSelf);
 		Assert.Equal(1f, Time.timeScale);
+		// Leaving the app tells the native side once; the cog closing the menu does not.
+		Host.Pause();
+		tap("cog");
+		Assert.False(g.pauseMenu.gameObject.activeSelf);
+		Assert.Equal(1, Play.count(java + "pauseGame()"));
 		Host.Pause();
 		Assert.True(g.pauseMenu.gameObject.activeSelf);
 		tap("pauseExit");
@@ -324,8 +332,10 @@ public class MenuTests
 			Host.Run(5);
 			Assert.Equal("https://www.gamestudio.example/cloudhopper", CrossPromotion.instance.popupAd.url);
 			x = Object.FindObjectOfType<PopupController>();
-			Assert.True(x.GetComponent<Renderer>().enabled);
+			// Its close button shows once it has faded in; the overlay fades out with it.
+			Assert.True(Play.until(() => x.closeButton.GetComponent<SpriteRenderer>().enabled, 30));
 			tap("crossPromotionClose");
+			Assert.Equal(0.6f * x.GetComponent<SpriteRenderer>().color.a, x.overlay.GetComponent<SpriteRenderer>().color.a, 3);
 			Assert.True(Play.until(() => !x.GetComponent<Renderer>().enabled, 30));
 			Host.Tap("crossPromotion");
 			Host.Run(3);

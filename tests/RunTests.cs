@@ -387,7 +387,8 @@ public class RunTests
 	public void theFpsCounterShowsWhileTheHeroLivesAndTheBackgroundFollowsHim()
 	{
 		Play.dropped();
-		Assert.Equal("50 fps", GUI.lastLabel);
+		// The shown frame time is smoothed, and it starts from nothing.
+		Assert.NotEqual("50 fps", GUI.lastLabel);
 		Transform[] pieces = all<SpriteRenderer>().Where(r => r.name.StartsWith("background")).Select(r => r.transform).ToArray();
 		int hops = 0;
 		for (int i = 0; i < 600; i++)
@@ -403,6 +404,7 @@ public class RunTests
 			}
 		}
 		Assert.True(hops > 0);
+		Assert.Equal("50 fps", GUI.lastLabel);
 		hero.die();
 		GUI.lastLabel = null;
 		Host.Step();

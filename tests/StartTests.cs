@@ -203,8 +203,8 @@ public class StartTests
 	public void transitionsLoadByTilesByFadingOrAtOnceAndHideAfterwards()
 	{
 		GameController g = Play.dropped();
-		Assert.True(Play.until(() => !g.mainMenu.gameObject.activeSelf, 60));
 		Transition t = Transition.instance;
+		Assert.True(Play.until(() => !g.mainMenu.gameObject.activeSelf && !t.gameObject.activeSelf, 80));
 		SpriteRenderer loading = t.loadingAnim.GetComponent<SpriteRenderer>();
 		Host.Tap("cog");
 		Host.Run(2);
