@@ -33,10 +33,6 @@ public static class Host
 		Random.InitState(seed);
 		Application.platform = platform;
 		GlobalSettings.instance = null;
-		if (scene == "game")
-		{
-			GlobalSettings.getSharedInstance().firstGameFromTitleScreen = true;
-		}
 		if (scene == "ending")
 		{
 			// The ending is reached from a run: its scripts read the run's GameController.
@@ -45,7 +41,8 @@ public static class Host
 		Engine.LoadScene(scene);
 		if (scene == "game")
 		{
-			// The title screen's fadeIn leaves the transition on for the game to play out.
+			// As the title screen starts it: its fadeIn leaves the transition on for the game to play out.
+			GlobalSettings.getSharedInstance().firstGameFromTitleScreen = true;
 			Transition.instance.gameObject.SetActive(true);
 		}
 	}

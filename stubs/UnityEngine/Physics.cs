@@ -265,7 +265,10 @@ namespace UnityEngine
 		}
 	}
 
-	public sealed class EdgeCollider2D : Collider2D
+	/// <summary>
+	/// A collider along its points: an open line, or a closed outline.
+	/// </summary>
+	public abstract class PointsCollider2D : Collider2D
 	{
 		Vector2[] localPoints = new Vector2[0];
 
@@ -280,26 +283,17 @@ namespace UnityEngine
 
 		internal override Vector2[] outline(out bool closed)
 		{
-			closed = false;
+			closed = this is PolygonCollider2D;
 			return world(localPoints);
 		}
 	}
 
-	public sealed class PolygonCollider2D : Collider2D
+	public sealed class EdgeCollider2D : PointsCollider2D
 	{
-		Vector2[] localPoints = new Vector2[0];
+	}
 
-		public Vector2[] points
-		{
-			get { return (Vector2[])localPoints.Clone(); }
-			set { localPoints = (Vector2[])value.Clone(); }
-		}
-
-		internal override Vector2[] outline(out bool closed)
-		{
-			closed = true;
-			return world(localPoints);
-		}
+	public sealed class PolygonCollider2D : PointsCollider2D
+	{
 	}
 
 	public static class Physics2D
