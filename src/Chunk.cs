@@ -161,6 +161,8 @@ public class Chunk: MonoBehaviour
 				float contourX = Mathf.Round((shapes[i].contours[j].x + x) * 10);
 				float contourY = Mathf.Round((shapes[i].contours[j].y + y) * 10 + cY);
 				float index = shapes[i].contourIndexes[j];
+				contourNode.SetAttribute("x", contourX.ToString());
+				contourNode.SetAttribute("y", contourY.ToString());
 				contourNode.SetAttribute("index", index.ToString());
 				shapeNode.AppendChild(contourNode);
 			}

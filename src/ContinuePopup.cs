@@ -63,10 +63,9 @@ public class ContinuePopup : PopupWindow
 		if (AdsManager.instance.AreAdsRemoved())
 		{
 			freeContinueButton.setClickable(!hasWatchedAd);
-			freeContinueUnavailable.SetActive(!hasWatchedAd);
+			freeContinueUnavailable.SetActive(hasWatchedAd);
 			watchButton.setActive(false);
 			adUnavailable.SetActive(false);
-			freeContinueUnavailable.SetActive(false);
 
 			freeContinueButton.gameObject.GetComponent<SpriteRenderer>().enabled = false;
 			freeContinueButton.gameObject.GetComponent<BoxCollider2D>().enabled = false;

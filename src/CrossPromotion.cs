@@ -108,14 +108,14 @@ public class CrossPromotion : MonoBehaviour {
 			crossPromotion = crossPromotionList.Item(0);
 		}
 		
-		if (crossPromotion.Attributes.GetNamedItem("frequency") != null) {
+		if (crossPromotion?.Attributes.GetNamedItem("frequency") != null) {
 			// Missing attributes keep the defaults. A non-numeric value makes int.Parse throw.
 			frequency = int.Parse(crossPromotion.Attributes.GetNamedItem("frequency").Value);
 		}
-		if (crossPromotion.Attributes.GetNamedItem("start") != null) {
+		if (crossPromotion?.Attributes.GetNamedItem("start") != null) {
 			startSessionThreshold = int.Parse(crossPromotion.Attributes.GetNamedItem("start").Value);
 		}
-		if (crossPromotion.Attributes.GetNamedItem("reset") != null) {
+		if (crossPromotion?.Attributes.GetNamedItem("reset") != null) {
 			resetPeriod = int.Parse(crossPromotion.Attributes.GetNamedItem("reset").Value);
 		}
 		

@@ -180,12 +180,7 @@ public class SoundManager : MonoBehaviour
 		}
 		audioSources[indexSound].volume = v;
 		audioSources[indexSound].clip = clip;
-		// loop is only ever set, never cleared, so a source that once looped keeps looping for
-		// later clips.
-		if(loop)
-		{
-			audioSources[indexSound].loop = true;
-		}
+		audioSources[indexSound].loop = loop;
 		audioSources[indexSound].Play();
 		lastSoundPlayed = clip;
 		lastSoundTimer  = 0;

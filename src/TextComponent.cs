@@ -117,7 +117,7 @@ public class TextComponent : MonoBehaviour {
 			go.transform.parent = gameObject.transform;
 			digits.Add(go);
 			SpriteRenderer rndr = digits[digitCount].GetComponent<Renderer>() as SpriteRenderer;
-			rndr.sprite = numberSprites[digit];
+			rndr.sprite = digit < numberSprites.Length ? numberSprites[digit] : null;
 			rndr.enabled = true;
 			rndr.color = color;
 			digits[digitCount].transform.localPosition = new Vector2(currentPos, yOffset);

@@ -48,6 +48,7 @@ public class MenuTests
 		tap("continuePay");
 		Assert.True(g.continuePopup.gameObject.activeSelf);
 		GlobalSettings.instance.addOrSpendGems(15);
+		g.score = 6;
 		tap("continuePay");
 		Assert.False(g.continuePopup.gameObject.activeSelf);
 		Assert.Equal(0, g.character.deadTimer);
@@ -247,8 +248,11 @@ public class MenuTests
 		string[] clips = { "jump", "gem", "score", "swish", "impact", "chain1", "crusher", "break1" };
 		foreach (string c in clips)
 		{
-			s.playSound(c);
+			s.playSound(c, 0.8f, c == "jump");
 		}
+		// break1 takes the looping jump's source and plays once.
+		Assert.Equal(1, Play.count("[sound] jump at 0.8, loop"));
+		Assert.Equal(0, Play.count("[sound] break1 at 0.8, loop"));
 		Assert.Equal(0, Play.playing("jump"));
 		Assert.Equal(1, Play.playing("gem"));
 		s.playSound("break1");

@@ -378,6 +378,13 @@ public class RunTests
 		Assert.Equal(3, t.transform.childCount);
 		Assert.Equal(-1.3f, t.transform.GetChild(0).localPosition.x, 3);
 		Assert.Equal(new Vector3(0.9f, -0.6f), t.transform.GetChild(2).localPosition);
+		// A digits-only font: "$" has no sprite and takes only the gap.
+		t.numberSprites = t.numberSprites.Take(10).ToArray();
+		t.indexes.Clear();
+		t.setStringValue("$5");
+		Host.Step();
+		Assert.Equal(2, t.transform.childCount);
+		Assert.Null(t.transform.GetChild(0).GetComponent<SpriteRenderer>().sprite);
 		Screen.SetResolution(768, 1024, false);
 		Engine.LoadScene("game");
 		Assert.Equal(24f, Camera.main.orthographicSize);

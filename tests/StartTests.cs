@@ -257,6 +257,17 @@ public class StartTests
 			Assert.Equal(names, new HashSet<string>(Directory.GetFiles(levels)));
 
 			Chunk original = g.chunks.Find(c => c.template.fileName == "ch_LM_1");
+			System.Xml.XmlDocument saved = new System.Xml.XmlDocument();
+			saved.Load(Path.Combine(levels, "ch_LM_1_p.xml"));
+			foreach (System.Xml.XmlElement shape in saved.GetElementsByTagName("shape"))
+			{
+				System.Xml.XmlNodeList vertices = shape.GetElementsByTagName("vertex");
+				foreach (System.Xml.XmlElement contour in shape.GetElementsByTagName("contour"))
+				{
+					System.Xml.XmlElement vertex = (System.Xml.XmlElement)vertices[int.Parse(contour.GetAttribute("index"))];
+					Assert.Equal(vertex.GetAttribute("x") + "," + vertex.GetAttribute("y"), contour.GetAttribute("x") + "," + contour.GetAttribute("y"));
+				}
+			}
 			ChunkTemplate t = ChunkTemplate.create("ch_LM_1_p", ChunkTemplate.JUNCTION.LEFT, ChunkTemplate.JUNCTION.MIDDLE, -1, false, 1);
 			Assert.NotNull(t.shapes[0].triangleIndexes);
 			Chunk copy = Chunk.create(t, 0f, false, true);
