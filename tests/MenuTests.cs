@@ -48,7 +48,7 @@ public class MenuTests
 		tap("continuePay");
 		Assert.True(g.continuePopup.gameObject.activeSelf);
 		GlobalSettings.instance.addOrSpendGems(15);
-		g.score = 6;
+		g.changeScore(6);
 		tap("continuePay");
 		Assert.False(g.continuePopup.gameObject.activeSelf);
 		Assert.Equal(0, g.character.deadTimer);

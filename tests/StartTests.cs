@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Xml;
 using UnityEngine;
 using Xunit;
 
@@ -257,14 +258,14 @@ public class StartTests
 			Assert.Equal(names, new HashSet<string>(Directory.GetFiles(levels)));
 
 			Chunk original = g.chunks.Find(c => c.template.fileName == "ch_LM_1");
-			System.Xml.XmlDocument saved = new System.Xml.XmlDocument();
+			XmlDocument saved = new XmlDocument();
 			saved.Load(Path.Combine(levels, "ch_LM_1_p.xml"));
-			foreach (System.Xml.XmlElement shape in saved.GetElementsByTagName("shape"))
+			foreach (XmlElement shape in saved.GetElementsByTagName("shape"))
 			{
-				System.Xml.XmlNodeList vertices = shape.GetElementsByTagName("vertex");
-				foreach (System.Xml.XmlElement contour in shape.GetElementsByTagName("contour"))
+				XmlNodeList vertices = shape.GetElementsByTagName("vertex");
+				foreach (XmlElement contour in shape.GetElementsByTagName("contour"))
 				{
-					System.Xml.XmlElement vertex = (System.Xml.XmlElement)vertices[int.Parse(contour.GetAttribute("index"))];
+					XmlElement vertex = (XmlElement)vertices[int.Parse(contour.GetAttribute("index"))];
 					Assert.Equal(vertex.GetAttribute("x") + "," + vertex.GetAttribute("y"), contour.GetAttribute("x") + "," + contour.GetAttribute("y"));
 				}
 			}
