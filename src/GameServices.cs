@@ -182,6 +182,7 @@ public class GameServices : MonoBehaviour
 	
 	public static void SaveGameData(string data)
 	{
-		new AndroidJavaClass(packageName + ".Main").CallStatic("saveGameData", data);
+		using (AndroidJavaClass main = new AndroidJavaClass(packageName + ".Main"))
+			main.CallStatic("saveGameData", data);
 	}
 }

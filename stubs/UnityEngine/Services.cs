@@ -302,8 +302,9 @@ namespace UnityEngine
 
 	/// <summary>
 	/// Stands in for the Java side: each call is logged; CallStatic&lt;T&gt; answers default(T).
+	/// Disposable like the engine's, with no native reference to release here.
 	/// </summary>
-	public class AndroidJavaClass
+	public class AndroidJavaClass : IDisposable
 	{
 		readonly string className;
 
@@ -321,6 +322,10 @@ namespace UnityEngine
 		{
 			CallStatic(methodName, args);
 			return default(T);
+		}
+
+		public void Dispose()
+		{
 		}
 	}
 }
