@@ -197,7 +197,7 @@ public class GameController : MonoBehaviour
 		// rate, time scale and camera position are set and the per-theme lists are created before
 		// any template is registered.
 		Application.targetFrameRate = 60;
-		float a = Time.realtimeSinceStartup;
+		float loadStart = Time.realtimeSinceStartup;
 		Time.timeScale = 1f;
 		Camera.main.transform.position = new Vector3(43f, 0f, Camera.main.transform.position.z);
 		for (int i = 0; i < 4; i++)
@@ -350,7 +350,7 @@ public class GameController : MonoBehaviour
 		}
 		
 		
-		float result = Time.realtimeSinceStartup;
+		float loadEnd = Time.realtimeSinceStartup;
 
 		theme = GlobalSettings.getSharedInstance().selectedLevel;
 		buildingTheme = theme;
@@ -372,54 +372,54 @@ public class GameController : MonoBehaviour
 		manageActiveChains(theme, theme);
 		
 		int j;
-		int y;
-		int y2;
+		int themeIndex;
+		int templateIndex;
 
 		// In save mode, one chunk of every registered template is built and set-up stops here. No
 		// playable chain is built.
 		if (this.SAVE_MODE)
 		{
 			chunks.Add(Chunk.create(this.chunkTemplateStart, this.currentChunkPos, false, true, false, 1f));
-			for (y = 0; y < 4; y++)
+			for (themeIndex = 0; themeIndex < 4; themeIndex++)
 			{
-				for (y2 = 0; y2 < chunkTemplates[y].chunkTemplatesMiddle.Count; y2++)
+				for (templateIndex = 0; templateIndex < chunkTemplates[themeIndex].chunkTemplatesMiddle.Count; templateIndex++)
 				{
-					chunks.Add(Chunk.create(chunkTemplates[y].chunkTemplatesMiddle[y2], this.currentChunkPos, false, true, false, 1f));
+					chunks.Add(Chunk.create(chunkTemplates[themeIndex].chunkTemplatesMiddle[templateIndex], this.currentChunkPos, false, true, false, 1f));
 				}
-				for (y2 = 0; y2 < chunkTemplates[y].chunkTemplatesSide.Count; y2++)
+				for (templateIndex = 0; templateIndex < chunkTemplates[themeIndex].chunkTemplatesSide.Count; templateIndex++)
 				{
-					chunks.Add(Chunk.create(chunkTemplates[y].chunkTemplatesSide[y2], this.currentChunkPos, false, true, false, 1f));
+					chunks.Add(Chunk.create(chunkTemplates[themeIndex].chunkTemplatesSide[templateIndex], this.currentChunkPos, false, true, false, 1f));
 				}
 			}
 			chunks.Add(Chunk.create(this.chunkTemplateEndThemeMiddle, this.currentChunkPos, false, true, false, 1f));
 			chunks.Add(Chunk.create(this.chunkTemplateEndThemeLeft, this.currentChunkPos, false, true, false, 1f));
 			return;
 		}
-		bool flag = false;
+		bool firstFlipped = false;
 		// A run continued from the ending starts at theme 0 with the earlier score, continues and
 		// ad state. It begins with the middle end-of-theme chunk, with the cage hidden and the
 		// character already under physics.
 		if (GlobalSettings.getSharedInstance().firstGameFromEnding)
 		{
-			chunks.Add(Chunk.create(this.chunkTemplateEndThemeMiddle, this.currentChunkPos, flag, true, false, 1f));
+			chunks.Add(Chunk.create(this.chunkTemplateEndThemeMiddle, this.currentChunkPos, firstFlipped, true, false, 1f));
 			this.cage.gameObject.SetActive(false);
 			this.character.GetComponent<Rigidbody2D>().isKinematic = false;
 			this.mainMenu.gameObject.SetActive(false);
 		}
 		else
 		{
-			chunks.Add(Chunk.create(this.chunkTemplateStart, this.currentChunkPos, flag, true, false, 1f));
+			chunks.Add(Chunk.create(this.chunkTemplateStart, this.currentChunkPos, firstFlipped, true, false, 1f));
 		}
 
 		// Three chunks are pre-built below the first one. Only indices 0 to 2 stay active, and the
 		// rest are switched on by Update as the character falls.
 		for (j = 0; j < 3; j++)
 		{
-			bool flag2 = false;
+			bool flipped = false;
 			bool hard = false;
 			float debugTargetDifficulty = 1f;
-			ChunkTemplate t = chooseNextChunk(this.chunks[this.chunks.Count - 1], ref flag2, ref hard, ref debugTargetDifficulty);
-			this.chunks.Add(Chunk.create(t, this.currentChunkPos, flag2, true, hard, debugTargetDifficulty));
+			ChunkTemplate t = chooseNextChunk(this.chunks[this.chunks.Count - 1], ref flipped, ref hard, ref debugTargetDifficulty);
+			this.chunks.Add(Chunk.create(t, this.currentChunkPos, flipped, true, hard, debugTargetDifficulty));
 		}
 		for (j = 3; j < this.chunks.Count; j++)
 		{
@@ -502,34 +502,34 @@ public class GameController : MonoBehaviour
 	/// </summary>
 	private ChunkTemplate loopThroughChunks(int chosenTheme, bool pickFromThisTheme, float targetDifficulty, ChunkTemplate previousTemplate, bool previousExitIsLeft, bool middleList, ref bool flipped, ref bool hard)
 	{
-		List<ChunkTemplate> list = new List<ChunkTemplate>();
+		List<ChunkTemplate> templates = new List<ChunkTemplate>();
 		if (middleList)
 		{
-			list = this.chunkTemplates[chosenTheme].chunkTemplatesMiddle;
+			templates = this.chunkTemplates[chosenTheme].chunkTemplatesMiddle;
 		}
 		else
 		{
-			list = this.chunkTemplates[chosenTheme].chunkTemplatesSide;
+			templates = this.chunkTemplates[chosenTheme].chunkTemplatesSide;
 		}
-		int num = 0;
-		bool flag = false;
-		bool flag2 = false;
-		int num2;
+		int tries = 0;
+		bool twoJunctions = false;
+		bool suitable = false;
+		int index;
 		do
 		{
-			num++;
-			num2 = UnityEngine.Random.Range(0, list.Count);
-			if (pickFromThisTheme && num == 20)
+			tries++;
+			index = UnityEngine.Random.Range(0, templates.Count);
+			if (pickFromThisTheme && tries == 20)
 			{
 				pickFromThisTheme = false;
 				chosenTheme = 0;
 				if (middleList)
 				{
-					list = this.chunkTemplates[chosenTheme].chunkTemplatesMiddle;
+					templates = this.chunkTemplates[chosenTheme].chunkTemplatesMiddle;
 				}
 				else
 				{
-					list = this.chunkTemplates[chosenTheme].chunkTemplatesSide;
+					templates = this.chunkTemplates[chosenTheme].chunkTemplatesSide;
 				}
 				Debug.Log("give up theme");
 			}
@@ -538,16 +538,16 @@ public class GameController : MonoBehaviour
 				// While building theme 0, hidden-spike chunks stay out of the middle list until
 				// the player has seen one. A side draw of such a chunk is replaced by the tutorial
 				// chunk at indexFirstHiddenSpikesChunk, so the tutorial always comes first.
-				if (this.buildingTheme == 0 && list[num2].hasHiddenSpikes && !this.hasSeenHiddenSpikes)
+				if (this.buildingTheme == 0 && templates[index].hasHiddenSpikes && !this.hasSeenHiddenSpikes)
 				{
 					if (middleList)
 					{
 						continue;
 					}
-					num2 = this.indexFirstHiddenSpikesChunk;
+					index = this.indexFirstHiddenSpikesChunk;
 				}
 				// The pots-only tutorial chunk never follows itself.
-				if (middleList && chosenTheme == 0 && list.IndexOf(list[num2]) == this.indexPotsOnlyChunk && list.IndexOf(previousTemplate) == this.indexPotsOnlyChunk)
+				if (middleList && chosenTheme == 0 && templates.IndexOf(templates[index]) == this.indexPotsOnlyChunk && templates.IndexOf(previousTemplate) == this.indexPotsOnlyChunk)
 				{
 					continue;
 				}
@@ -556,25 +556,24 @@ public class GameController : MonoBehaviour
 				// previous chunk exits.
 				if (middleList)
 				{
-					int num3 = UnityEngine.Random.Range(0, 2);
-					flipped = (num3 == 0);
+					flipped = (UnityEngine.Random.Range(0, 2) == 0);
 				}
 				else
 				{
 					flipped = false;
 					if (previousExitIsLeft)
 					{
-						if (this.chunkTemplates[chosenTheme].chunkTemplatesSide[num2].topJunction == ChunkTemplate.JUNCTION.RIGHT)
+						if (this.chunkTemplates[chosenTheme].chunkTemplatesSide[index].topJunction == ChunkTemplate.JUNCTION.RIGHT)
 						{
 							flipped = true;
 						}
 					}
-					else if (this.chunkTemplates[chosenTheme].chunkTemplatesSide[num2].topJunction == ChunkTemplate.JUNCTION.LEFT)
+					else if (this.chunkTemplates[chosenTheme].chunkTemplatesSide[index].topJunction == ChunkTemplate.JUNCTION.LEFT)
 					{
 						flipped = true;
 					}
 				}
-				if (num == 80)
+				if (tries == 80)
 				{
 					UnityEngine.Debug.Log("*** chooseNextChunk: EXIT LOOP ***");
 				}
@@ -584,37 +583,37 @@ public class GameController : MonoBehaviour
 				float difficulty;
 				if (hard)
 				{
-					difficulty = list[num2].difficulty2;
+					difficulty = templates[index].difficulty2;
 				}
 				else
 				{
-					difficulty = list[num2].difficulty1;
+					difficulty = templates[index].difficulty1;
 				}
-				flag2 = this.checkIfDifficultyIsSuitable(targetDifficulty, difficulty, pickFromThisTheme);
-				if (!flag2)
+				suitable = this.checkIfDifficultyIsSuitable(targetDifficulty, difficulty, pickFromThisTheme);
+				if (!suitable)
 				{
 					hard = !hard;
 					if (hard)
 					{
-						difficulty = list[num2].difficulty2;
+						difficulty = templates[index].difficulty2;
 					}
 					else
 					{
-						difficulty = list[num2].difficulty1;
+						difficulty = templates[index].difficulty1;
 					}
-					flag2 = this.checkIfDifficultyIsSuitable(targetDifficulty, difficulty, pickFromThisTheme);
+					suitable = this.checkIfDifficultyIsSuitable(targetDifficulty, difficulty, pickFromThisTheme);
 				}
 				// A junction chunk always passes the difficulty check, but two junction chunks in
 				// a row are rejected.
-				flag = (previousTemplate.isJunction && list[num2].isJunction);
-				if (list[num2].isJunction)
+				twoJunctions = (previousTemplate.isJunction && templates[index].isJunction);
+				if (templates[index].isJunction)
 				{
-					flag2 = true;
+					suitable = true;
 				}
 			}
 		}
-		while (num < 80 && (flag || !flag2));
-		return list[num2];
+		while (tries < 80 && (twoJunctions || !suitable));
+		return templates[index];
 	}
 
 	/// <summary>
@@ -628,49 +627,49 @@ public class GameController : MonoBehaviour
 		// The theme switch chosen on the previous call takes effect here, so an end-of-theme chunk
 		// is always built before the first chunk of the new theme.
 		this.buildingTheme = this.nextBuildingTheme;
-		float num = (float)this.chunkBuildScoreInLevel / ((float)this.chunkscores[this.buildingTheme] - 1f);
+		float targetDifficulty = this.chunkBuildScoreInLevel / (this.chunkscores[this.buildingTheme] - 1f);
 
 		if (this.buildingTheme == 0)
 		{
-			num *= 2;
-			num += 1;
+			targetDifficulty *= 2;
+			targetDifficulty += 1;
 		}
 		else
 		{
-			num *= 4;
-			num += 1;
+			targetDifficulty *= 4;
+			targetDifficulty += 1;
 		}
-		if (this.buildingTheme == 1 && num < 2.2f)
+		if (this.buildingTheme == 1 && targetDifficulty < 2.2f)
 		{
-			num = 2.2f;
+			targetDifficulty = 2.2f;
 		}
-		if (this.buildingTheme == 2 && num < 2.5f)
+		if (this.buildingTheme == 2 && targetDifficulty < 2.5f)
 		{
-			num = 2.5f;
+			targetDifficulty = 2.5f;
 		}
 		// Theme 3 is shifted up by 1.2 and kept between 3 and 5. For example, a build score of 0
 		// gives 1 + 1.2 = 2.2, which is raised to 3.
 		if (this.buildingTheme == 3)
 		{
-			num += 1.2f;
-			if (num > 5f)
+			targetDifficulty += 1.2f;
+			if (targetDifficulty > 5f)
 			{
-				num = 5f;
+				targetDifficulty = 5f;
 			}
-			if (num < 3f)
+			if (targetDifficulty < 3f)
 			{
-				num = 3f;
+				targetDifficulty = 3f;
 			}
 		}
 		// From the second pass through the themes onward, the difficulty never falls below 3.
 		if (totalLoops > 0)
 		{
-			if (num < 3)
+			if (targetDifficulty < 3)
 			{
-				num = 3;
+				targetDifficulty = 3;
 			}
 		}
-		debugTargetDifficulty = num;
+		debugTargetDifficulty = targetDifficulty;
 		// After an end-of-theme chunk, the new theme always starts with its first middle template,
 		// at index 0, unmirrored.
 		if (previous.template.topJunction == ChunkTemplate.JUNCTION.END_THEME_MIDDLE || previous.template.topJunction == ChunkTemplate.JUNCTION.END_THEME_LEFT)
@@ -679,13 +678,13 @@ public class GameController : MonoBehaviour
 		}
 		// There is a 40% chance to draw from the building theme's own templates. Otherwise the
 		// draw comes from theme 0's shared pool. Theme 0 always uses its own pool.
-		bool flag = UnityEngine.Random.Range(0f, 1f) <= 0.4f;
+		bool fromOwnTheme = UnityEngine.Random.Range(0f, 1f) <= 0.4f;
 		if (this.buildingTheme == 0)
 		{
-			flag = false;
+			fromOwnTheme = false;
 		}
 		int chosenTheme;
-		if (flag)
+		if (fromOwnTheme)
 		{
 			chosenTheme = this.buildingTheme;
 		}
@@ -708,7 +707,7 @@ public class GameController : MonoBehaviour
 				this.chunkBuildScoreInLevel = 0;
 				return this.chunkTemplateEndThemeMiddle;
 			}
-			ChunkTemplate result = this.loopThroughChunks(chosenTheme, flag, num, previous.template, false, true, ref flipped, ref hard);
+			ChunkTemplate result = this.loopThroughChunks(chosenTheme, fromOwnTheme, targetDifficulty, previous.template, false, true, ref flipped, ref hard);
 			if (result.hasHiddenSpikes)
 			{
 				this.hasSeenHiddenSpikes = true;
@@ -718,16 +717,16 @@ public class GameController : MonoBehaviour
 		}
 		else
 		{
-			// flag2 is true when the previous chunk exits on the left: a left exit that is not
+			// exitsLeft is true when the previous chunk exits on the left: a left exit that is not
 			// mirrored, or a right exit that is mirrored. A middle exit counts as right.
-			bool flag2 = true;
+			bool exitsLeft = true;
 			if (previous.template.bottomJunction == ChunkTemplate.JUNCTION.LEFT)
 			{
-				flag2 = !previous.flipped;
+				exitsLeft = !previous.flipped;
 			}
 			else if (previous.template.bottomJunction == ChunkTemplate.JUNCTION.RIGHT)
 			{
-				flag2 = previous.flipped;
+				exitsLeft = previous.flipped;
 			}
 			if (this.chunkBuildScoreInLevel >= this.chunkscores[this.nextBuildingTheme])
 			{
@@ -739,15 +738,15 @@ public class GameController : MonoBehaviour
 				this.chunkBuildScoreInLevel = 0;
 				// The left-ending end chunk is mirrored to match whichever side the previous chunk
 				// exits on.
-				flipped = !flag2;
+				flipped = !exitsLeft;
 				return this.chunkTemplateEndThemeLeft;
 			}
-			ChunkTemplate result2 = this.loopThroughChunks(chosenTheme, flag, num, previous.template, flag2, false, ref flipped, ref hard);
-			if (result2.hasHiddenSpikes)
+			ChunkTemplate result = this.loopThroughChunks(chosenTheme, fromOwnTheme, targetDifficulty, previous.template, exitsLeft, false, ref flipped, ref hard);
+			if (result.hasHiddenSpikes)
 			{
 				this.hasSeenHiddenSpikes = true;
 			}
-			return result2;
+			return result;
 		}
 	}
 
@@ -758,15 +757,15 @@ public class GameController : MonoBehaviour
 	/// </summary>
 	private bool checkIfDifficultyIsSuitable(float targetDifficulty, float chunkDifficulty, bool fromTheme)
 	{
-		float num = targetDifficulty - chunkDifficulty;
+		float margin = targetDifficulty - chunkDifficulty;
 		if (!fromTheme)
 		{
-			if (num >= -0.9f && num < 2.2f)
+			if (margin >= -0.9f && margin < 2.2f)
 			{
 				return true;
 			}
 		}
-		else if (num >= -0.9f && num < 3f)
+		else if (margin >= -0.9f && margin < 3f)
 		{
 			return true;
 		}
@@ -786,14 +785,14 @@ public class GameController : MonoBehaviour
 			this.levelTitle.SetActive(false);
 			this.levelTitleTimer = 0;
 			this.shareButton.gameObject.SetActive(true);
-			float num = this.continuePopup.transform.position.y + 17f;
+			float targetY = this.continuePopup.transform.position.y + 17f;
 			this.scoreText.setScale2(1.3f);
-			this.scoreContainer.transform.position += new Vector3(0f, (num - this.scoreContainer.transform.position.y) / 5f, 0f);
-			if (Mathf.Abs(num - this.scoreContainer.transform.position.y) < 0.2f)
+			this.scoreContainer.transform.position += new Vector3(0f, (targetY - this.scoreContainer.transform.position.y) / 5f, 0f);
+			if (Mathf.Abs(targetY - this.scoreContainer.transform.position.y) < 0.2f)
 			{
 				this.best.transform.localPosition += new Vector3(-this.best.transform.localPosition.x / 3f, 0f, 0f);
-				float num2 = this.scoreText.getTotalSize() * 1.3f;
-				this.shareButton.transform.localPosition += new Vector3((num2 / 2f + 1.5f - this.shareButton.transform.localPosition.x) / 3f, 0f, 0f);
+				float scoreWidth = this.scoreText.getTotalSize() * 1.3f;
+				this.shareButton.transform.localPosition += new Vector3((scoreWidth / 2f + 1.5f - this.shareButton.transform.localPosition.x) / 3f, 0f, 0f);
 			}
 			if (this.moveScoreInTimer == 1)
 			{
@@ -830,14 +829,14 @@ public class GameController : MonoBehaviour
 			{
 				this.best.SetActive(false);
 				this.shareButton.gameObject.SetActive(false);
-				float num3 = Camera.main.orthographicSize - 4.5f;
+				float topY = Camera.main.orthographicSize - 4.5f;
 				// When the gem and score texts are wide enough to collide, the score is placed 3
 				// units lower.
 				if (GlobalSettings.getSharedInstance().totalGems >= 1000 || instance.gemText.getTotalSize() + instance.scoreText.getTotalSize() > 12f)
 				{
-					num3 -= 3f;
+					topY -= 3f;
 				}
-				this.scoreContainer.transform.localPosition += new Vector3(0f, (num3 - this.scoreContainer.transform.localPosition.y) / 5f, 0f);
+				this.scoreContainer.transform.localPosition += new Vector3(0f, (topY - this.scoreContainer.transform.localPosition.y) / 5f, 0f);
 				this.scoreText.setScale2(1f);
 			}
 			this.moveScoreOutTimer++;
@@ -856,7 +855,7 @@ public class GameController : MonoBehaviour
 			
 			if (this.gemCounterFlashTimer <= 6)
 			{
-				percentage = (float)this.gemCounterFlashTimer / 4f;
+				percentage = this.gemCounterFlashTimer / 4f;
 				if (percentage > 1f)
 				{
 					percentage = 1f;
@@ -866,7 +865,7 @@ public class GameController : MonoBehaviour
 			}
 			else
 			{
-				percentage = 1f - (float)(this.gemCounterFlashTimer - 6) / 6f;
+				percentage = 1f - (this.gemCounterFlashTimer - 6) / 6f;
 				if (percentage <= 0f)
 				{
 					this.gemCounterFlashTimer = -1;
@@ -884,27 +883,27 @@ public class GameController : MonoBehaviour
 		if (this.chunks.Count > 1 && this.character.transform.position.y < this.chunks[this.currentChunk + 1].chunkYPos)
 		{
 			this.currentChunk++;
-			int num4 = 1;
-			float num5 = 0f;
+			int ahead = 1;
+			float totalTop = 0f;
 			do
 			{
-				if (this.chunks.Count > this.currentChunk + num4)
+				if (this.chunks.Count > this.currentChunk + ahead)
 				{
-					this.chunks[this.currentChunk + num4].gameObject.SetActive(true);
-					num5 += this.chunks[this.currentChunk + num4].template.top;
+					this.chunks[this.currentChunk + ahead].gameObject.SetActive(true);
+					totalTop += this.chunks[this.currentChunk + ahead].template.top;
 				}
 				else
 				{
-					bool flag = false;
+					bool flipped = false;
 					bool hard = false;
 					float debugTargetDifficulty = 1f;
-					ChunkTemplate t = this.chooseNextChunk(this.chunks[this.chunks.Count - 1], ref flag, ref hard, ref debugTargetDifficulty);
-					this.chunks.Add(Chunk.create(t, this.currentChunkPos, flag, false, hard, debugTargetDifficulty));
-					num5 += t.top;
+					ChunkTemplate t = this.chooseNextChunk(this.chunks[this.chunks.Count - 1], ref flipped, ref hard, ref debugTargetDifficulty);
+					this.chunks.Add(Chunk.create(t, this.currentChunkPos, flipped, false, hard, debugTargetDifficulty));
+					totalTop += t.top;
 				}
-				num4++;
+				ahead++;
 			}
-			while (num5 < 50f);
+			while (totalTop < 50f);
 			if (this.currentChunk >= 2)
 			{
 				this.chunks[this.currentChunk - 2].switchOff();
@@ -934,13 +933,13 @@ public class GameController : MonoBehaviour
 		}
 		if (this.shareButton.isPressed()) //share button
 		{
-			int x;
-			x = UnityEngine.Random.Range(0, 2);
-			if (x == 0)
+			int message;
+			message = UnityEngine.Random.Range(0, 2);
+			if (message == 0)
 			{
 				GameServices.SocialShareWithScreenshot("generic", "Can anyone beat " + score + " at Stretch Dungeon? www.ralnozo.com #Ralnozo #StretchDungeon");
 			}
-			if (x == 1)
+			if (message == 1)
 			{
 				GameServices.SocialShareWithScreenshot("generic", "Just got " + score + " at Stretch Dungeon! www.ralnozo.com #Ralnozo #StretchDungeon");
 			}
@@ -1034,24 +1033,24 @@ public class GameController : MonoBehaviour
 			}
 			if (cutSceneTimer == 76)
 			{
-				int v = UnityEngine.Random.Range(0, 3);
-				if (v == 0)
+				int voice = UnityEngine.Random.Range(0, 3);
+				if (voice == 0)
 				{
 					SoundManager.instance.playVoice("pain 1", 0.9f, 30);
 				}
-				if (v == 1)
+				if (voice == 1)
 				{
 					SoundManager.instance.playVoice("pain 2", 0.9f, 30);
 				}
-				if (v == 2)
+				if (voice == 2)
 				{
 					SoundManager.instance.playVoice("pain 3", 0.7f, 30);
 				}
 			}
 			Camera.main.transform.position = new Vector3(43f, 0f, Camera.main.transform.position.z);
 			cutSceneTimer++;
-			cutSceneCagePos = Mathf.Sin((float)this.cutSceneTimer / 70f * 3.14159274f);
-			cutSceneCageVel = Mathf.Cos((float)this.cutSceneTimer / 70f * 3.14159274f);
+			cutSceneCagePos = Mathf.Sin(this.cutSceneTimer / 70f * Mathf.PI);
+			cutSceneCageVel = Mathf.Cos(this.cutSceneTimer / 70f * Mathf.PI);
 			if (cutSceneTimer == 210)
 			{
 				this.endCutScene();
@@ -1071,10 +1070,10 @@ public class GameController : MonoBehaviour
 		Camera.main.transform.position = new Vector3(xCamera, yCamera, Camera.main.transform.position.z);
 		if (this.screenShakeXValue > 0f || this.screenShakeYValue > 0f)
 		{
-			Vector3 vector = new Vector3(0f, 0f, 0f);
-			vector.x = Mathf.Sin((float)this.screenShakeTimer * 3.14f / 2.5f) * this.screenShakeXValue;
-			vector.y = Mathf.Sin((float)this.screenShakeTimer * 3.14f / 2.5f) * this.screenShakeYValue;
-			Camera.main.transform.position += vector;
+			Vector3 shakeOffset = new Vector3(0f, 0f, 0f);
+			shakeOffset.x = Mathf.Sin(this.screenShakeTimer * 3.14f / 2.5f) * this.screenShakeXValue;
+			shakeOffset.y = Mathf.Sin(this.screenShakeTimer * 3.14f / 2.5f) * this.screenShakeYValue;
+			Camera.main.transform.position += shakeOffset;
 			this.screenShakeXValue -= 0.03f;
 			if (this.screenShakeXValue < 0f)
 			{
@@ -1101,9 +1100,9 @@ public class GameController : MonoBehaviour
 	public void changeScore(int s)
 	{
 		
-		int num = s - this.score;
+		int delta = s - this.score;
 		this.score = s;
-		this.scoreInLevel += num;
+		this.scoreInLevel += delta;
 		this.scoreText.setStringValue(this.score.ToString());
 		this.scoreChangeTimer = 1;
 		SoundManager.instance.playSound("score", 0.35f,false);
@@ -1169,8 +1168,8 @@ public class GameController : MonoBehaviour
 			// The best-score badge advances one frame every 2 steps. At frame 23 it loops back by
 			// 15 frames, up to 5 times, and it is hidden once the step count over 2 reaches loops
 			// * 15 + 17.
-			int num = this.bestScoreTimer / 2 - (this.bestScoreLoops - 1) * 15;
-			if (num == 23 && this.bestScoreLoops <= 5)
+			int frame = this.bestScoreTimer / 2 - (this.bestScoreLoops - 1) * 15;
+			if (frame == 23 && this.bestScoreLoops <= 5)
 			{
 				if (this.bestScoreLoops < 5)
 				{
@@ -1179,12 +1178,12 @@ public class GameController : MonoBehaviour
 			}
 			else
 			{
-				if (num > 8 + 15 * this.bestScoreLoops)
+				if (frame > 8 + 15 * this.bestScoreLoops)
 				{
-					num -= 15 * this.bestScoreLoops;
+					frame -= 15 * this.bestScoreLoops;
 				}
 			}
-			this.bestInGame.GetComponent<SpriteRenderer>().sprite = this.bestInGameFrames[num];
+			this.bestInGame.GetComponent<SpriteRenderer>().sprite = this.bestInGameFrames[frame];
 			this.bestScoreTimer++;
 			if ((this.bestScoreTimer / 2) == this.bestScoreLoops * 15 + 17)
 			{
@@ -1200,26 +1199,26 @@ public class GameController : MonoBehaviour
 			this.bestScoreTimer = 0;
 			this.levelTitle.SetActive(true);
 			this.levelTitleTimer++;
-			float a = 1f;
+			float alpha = 1f;
 			if (this.levelTitleTimer < 15 * 2)
 			{
-				a = (float)this.levelTitleTimer / 15f;
-				if (a > 1f)
+				alpha = this.levelTitleTimer / 15f;
+				if (alpha > 1f)
 				{
-					a = 1f;
+					alpha = 1f;
 				}
 			}
 			else if (this.levelTitleTimer >= 100)
 			{
-				a = 1f - (float)(this.levelTitleTimer - 100) / 15f;
-				if (a <= 0f)
+				alpha = 1f - (this.levelTitleTimer - 100) / 15f;
+				if (alpha <= 0f)
 				{
 					this.levelTitleTimer = 0;
 					this.levelTitle.SetActive(false);
 				}
 			}
 			this.levelTitle.GetComponent<SpriteRenderer>().sprite = this.levelTitleSprites[this.theme];
-			this.levelTitle.GetComponent<SpriteRenderer>().color = new Color(1f, 1f, 1f, a);
+			this.levelTitle.GetComponent<SpriteRenderer>().color = new Color(1f, 1f, 1f, alpha);
 		}
 	}
 
@@ -1241,12 +1240,12 @@ public class GameController : MonoBehaviour
 		PARTICLE result = new PARTICLE();
 		result.go = Particles.instance.addParticle(Particles.instance.dustParticles, 0, pos, null);
 		result.speed = speed;
-		int num = UnityEngine.Random.Range(0, 3);
-		if (num <= 1)
+		int roll = UnityEngine.Random.Range(0, 3);
+		if (roll <= 1)
 		{
 			result.frame = UnityEngine.Random.Range(0, 9);
 		}
-		if (num == 2)
+		if (roll == 2)
 		{
 			result.frame = UnityEngine.Random.Range(9, 15);
 		}
@@ -1256,25 +1255,25 @@ public class GameController : MonoBehaviour
 		{
 			return result;
 		}
-		num = UnityEngine.Random.Range(0, 2);
+		roll = UnityEngine.Random.Range(0, 2);
 		if (this.theme == 2)
 		{
-			if (num == 0)
+			if (roll == 0)
 			{
 				result.go.GetComponent<SpriteRenderer>().color = new Color(0.720000029f, 0.910f, 0.290f, 1f);
 			}
-			if (num == 1)
+			if (roll == 1)
 			{
 				result.go.GetComponent<SpriteRenderer>().color = new Color(0.610f, 0.750f, 0.250f, 1f);
 			}
 		}
 		else
 		{
-			if (num == 0)
+			if (roll == 0)
 			{
 				result.go.GetComponent<SpriteRenderer>().color = new Color(0.69f, 0.57f, 0.86f, 1f);
 			}
-			if (num == 1)
+			if (roll == 1)
 			{
 				result.go.GetComponent<SpriteRenderer>().color = new Color(0.760f, 0.550f, 0.740f, 1f);
 			}
@@ -1293,17 +1292,17 @@ public class GameController : MonoBehaviour
 		for (int i = this.dustParticles.Count - 1; i >= 0; i--)
 		{
 			this.dustParticles[i].go.transform.position += this.dustParticles[i].speed;
-			SpriteRenderer component = this.dustParticles[i].go.GetComponent<SpriteRenderer>();
-			int num = this.dustParticles[i].frame;
-			component.sprite = this.dustParticleSprites[this.dustParticles[i].frame];
-			num++;
+			SpriteRenderer sr = this.dustParticles[i].go.GetComponent<SpriteRenderer>();
+			int frame = this.dustParticles[i].frame;
+			sr.sprite = this.dustParticleSprites[this.dustParticles[i].frame];
+			frame++;
 			this.dustParticles[i] = new PARTICLE
 			{
 				go = this.dustParticles[i].go,
-				frame = num,
+				frame = frame,
 				speed = this.dustParticles[i].speed
 			};
-			if (num == 34)
+			if (frame == 34)
 			{
 				Particles.instance.removeParticle(this.dustParticles[i].go);
 				this.dustParticles.Remove(this.dustParticles[i]);
