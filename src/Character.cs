@@ -118,9 +118,9 @@ public class Character : MonoBehaviour
 		sr = sprite_go.GetComponent<SpriteRenderer>();
 		if (hasBeard)
 		{
-			GameObject gameObject = Object.Instantiate(GameController.instance.beard_pref);
-			beard = gameObject.GetComponent<Beard>();
-			gameObject.transform.position = new Vector3(beardAttachMiddle.transform.position.x, beardAttachMiddle.transform.position.y, base.transform.position.z - 1f);
+			GameObject beardGo = Object.Instantiate(GameController.instance.beard_pref);
+			beard = beardGo.GetComponent<Beard>();
+			beardGo.transform.position = new Vector3(beardAttachMiddle.transform.position.x, beardAttachMiddle.transform.position.y, base.transform.position.z - 1f);
 		}
 	}
 
@@ -205,9 +205,9 @@ public class Character : MonoBehaviour
 				base.gameObject.layer = layer;
 				moveToBackLayer();
 			}
-			bool flag = reviveTimer % 8 < 4;
-			GameController.instance.character.sprite_go.GetComponent<SpriteRenderer>().enabled = flag;
-			GameController.instance.character.beard.setVisible(flag);
+			bool visible = reviveTimer % 8 < 4;
+			GameController.instance.character.sprite_go.GetComponent<SpriteRenderer>().enabled = visible;
+			GameController.instance.character.beard.setVisible(visible);
 		}
 		// For 3 ticks after touching a "tile straight", horizontal and angular velocity are forced
 		// to zero, and vertical velocity is kept.
@@ -229,8 +229,8 @@ public class Character : MonoBehaviour
 		// x direction so jump() can add a sideways push. An x speed of exactly 0 also counts as
 		// RIGHT.
 		velocityLast = base.GetComponent<Rigidbody2D>().velocity;
-		float magnitude = base.GetComponent<Rigidbody2D>().velocity.magnitude;
-		if (magnitude <= 0.15f)
+		float speed = base.GetComponent<Rigidbody2D>().velocity.magnitude;
+		if (speed <= 0.15f)
 		{
 			if (lastXVelocity < 0f)
 			{
@@ -253,8 +253,8 @@ public class Character : MonoBehaviour
 			sr.sprite = anim_fall[lastCollidingTimer / 2 % 12];
 			if (lastCollidingTimer == 50 && !base.GetComponent<Rigidbody2D>().isKinematic && Transition.getSharedInstance().transitionPhase == Transition.PHASE.NONE)
 			{
-				int num = Random.Range(0, 5);
-				SoundManager.instance.playVoice("laugh" + (num + 1), 1f, 70);
+				int laugh = Random.Range(0, 5);
+				SoundManager.instance.playVoice("laugh" + (laugh + 1), 1f, 70);
 			}
 			if (squishAnimTimer >= 12 && squishAnimEndTimer == 0)
 			{
@@ -265,14 +265,14 @@ public class Character : MonoBehaviour
 		{
 			// If no probe hits, the previous side is kept so a one-tick gap does not flicker the
 			// animation. An active squish is ended instead and forced to bottom (8).
-			int num2 = slideSide;
+			int prevSide = slideSide;
 			slideSide = detectSlideSide();
 			if (slideSide == 0)
 			{
-				slideSide = num2;
+				slideSide = prevSide;
 				if (squishAnimTimer > 0 && squishAnimEndTimer == 0)
 				{
-					num2 = (slideSide = 8);
+					prevSide = (slideSide = 8);
 					squishAnimEndTimer = 1;
 				}
 			}
@@ -301,12 +301,12 @@ public class Character : MonoBehaviour
 				// The probe angle is the body rotation rotated by −90°, giving the direction along
 				// a floor. The sign of the dot product with velocity decides whether the sprite is
 				// mirrored. Below 0.15 speed the facing is left unchanged.
-				float f2 = base.transform.rotation.eulerAngles.z * Mathf.PI / 180f - Mathf.PI / 2f;
-				Vector2 rhs2 = new Vector2(0f - Mathf.Sin(f2), Mathf.Cos(f2));
+				float angle = base.transform.rotation.eulerAngles.z * Mathf.PI / 180f - Mathf.PI / 2f;
+				Vector2 floorDir = new Vector2(0f - Mathf.Sin(angle), Mathf.Cos(angle));
 				Vector3 localScale = sprite_go.transform.localScale;
-				if (magnitude > 0.15f)
+				if (speed > 0.15f)
 				{
-					if (Shape.dotProd(base.GetComponent<Rigidbody2D>().velocity, rhs2) < 0f)
+					if (Shape.dotProd(base.GetComponent<Rigidbody2D>().velocity, floorDir) < 0f)
 					{
 						localScale.x = -1f;
 					}
@@ -326,11 +326,11 @@ public class Character : MonoBehaviour
 				}
 				// Along a wall, the dot product picks the forward or back frame set. Below 0.15
 				// speed the previous sprite stays.
-				float f3 = base.transform.rotation.eulerAngles.z * Mathf.PI / 180f;
-				Vector2 rhs3 = new Vector2(0f - Mathf.Sin(f3), Mathf.Cos(f3));
-				if (magnitude > 0.15f)
+				float angle = base.transform.rotation.eulerAngles.z * Mathf.PI / 180f;
+				Vector2 wallDir = new Vector2(0f - Mathf.Sin(angle), Mathf.Cos(angle));
+				if (speed > 0.15f)
 				{
-					if (Shape.dotProd(base.GetComponent<Rigidbody2D>().velocity, rhs3) < 0f)
+					if (Shape.dotProd(base.GetComponent<Rigidbody2D>().velocity, wallDir) < 0f)
 					{
 						sr.sprite = anim_slideLeft_forward[timer / 2 % 12];
 					}
@@ -339,9 +339,9 @@ public class Character : MonoBehaviour
 						sr.sprite = anim_slideLeft_back[timer / 2 % 12];
 					}
 				}
-				Vector3 localScale2 = sprite_go.transform.localScale;
-				localScale2.x = 1f;
-				sprite_go.transform.localScale = localScale2;
+				Vector3 localScale = sprite_go.transform.localScale;
+				localScale.x = 1f;
+				sprite_go.transform.localScale = localScale;
 			}
 			else if ((slideSide & 2) != 0)
 			{
@@ -349,11 +349,11 @@ public class Character : MonoBehaviour
 				{
 					squishAnimEndTimer = 1;
 				}
-				float f4 = base.transform.rotation.eulerAngles.z * Mathf.PI / 180f;
-				Vector2 rhs4 = new Vector2(0f - Mathf.Sin(f4), Mathf.Cos(f4));
-				if (magnitude > 0.15f)
+				float angle = base.transform.rotation.eulerAngles.z * Mathf.PI / 180f;
+				Vector2 wallDir = new Vector2(0f - Mathf.Sin(angle), Mathf.Cos(angle));
+				if (speed > 0.15f)
 				{
-					if (Shape.dotProd(base.GetComponent<Rigidbody2D>().velocity, rhs4) < 0f)
+					if (Shape.dotProd(base.GetComponent<Rigidbody2D>().velocity, wallDir) < 0f)
 					{
 						sr.sprite = anim_slideRight_forward[timer / 2 % 12];
 					}
@@ -362,9 +362,9 @@ public class Character : MonoBehaviour
 						sr.sprite = anim_slideRight_back[timer / 2 % 12];
 					}
 				}
-				Vector3 localScale3 = sprite_go.transform.localScale;
-				localScale3.x = 1f;
-				sprite_go.transform.localScale = localScale3;
+				Vector3 localScale = sprite_go.transform.localScale;
+				localScale.x = 1f;
+				sprite_go.transform.localScale = localScale;
 			}
 			else if ((slideSide & 4) != 0)
 			{
@@ -372,21 +372,21 @@ public class Character : MonoBehaviour
 				{
 					squishAnimEndTimer = 1;
 				}
-				float f5 = base.transform.rotation.eulerAngles.z * Mathf.PI / 180f + Mathf.PI / 2f;
-				Vector2 rhs5 = new Vector2(0f - Mathf.Sin(f5), Mathf.Cos(f5));
-				Vector3 localScale4 = sprite_go.transform.localScale;
-				if (magnitude > 0.15f)
+				float angle = base.transform.rotation.eulerAngles.z * Mathf.PI / 180f + Mathf.PI / 2f;
+				Vector2 ceilingDir = new Vector2(0f - Mathf.Sin(angle), Mathf.Cos(angle));
+				Vector3 localScale = sprite_go.transform.localScale;
+				if (speed > 0.15f)
 				{
-					if (Shape.dotProd(base.GetComponent<Rigidbody2D>().velocity, rhs5) < 0f)
+					if (Shape.dotProd(base.GetComponent<Rigidbody2D>().velocity, ceilingDir) < 0f)
 					{
-						localScale4.x = -1f;
+						localScale.x = -1f;
 					}
 					else
 					{
-						localScale4.x = 1f;
+						localScale.x = 1f;
 					}
 				}
-				sprite_go.transform.localScale = localScale4;
+				sprite_go.transform.localScale = localScale;
 				sr.sprite = anim_slideTop[timer / 2 % 12];
 			}
 		}
@@ -426,24 +426,24 @@ public class Character : MonoBehaviour
 	/// </summary>
 	private int detectSlideSide()
 	{
-		int num = 0;
+		int sides = 0;
 		if ((bool)Physics2D.OverlapCircle(detectLeft.position, 0.2f, wallDetectMask))
 		{
-			num |= 1;
+			sides |= 1;
 		}
 		if ((bool)Physics2D.OverlapCircle(detectRight.position, 0.2f, wallDetectMask))
 		{
-			num |= 2;
+			sides |= 2;
 		}
 		if ((bool)Physics2D.OverlapCircle(detectTop.position, 0.2f, wallDetectMask))
 		{
-			num |= 4;
+			sides |= 4;
 		}
 		if ((bool)Physics2D.OverlapCircle(detectBottom.position, 0.2f, wallDetectMask))
 		{
-			num |= 8;
+			sides |= 8;
 		}
-		return num;
+		return sides;
 	}
 
 	/// <summary>
@@ -466,8 +466,7 @@ public class Character : MonoBehaviour
 			if (deadTimer < 12)
 			{
 				GameController.instance.darkOverlay.SetActive(true);
-				SpriteRenderer component = GameController.instance.darkOverlay.GetComponent<SpriteRenderer>();
-				component.color = new Color(0f, 0f, 0f, deadTimer / 16.5f);
+				GameController.instance.darkOverlay.GetComponent<SpriteRenderer>().color = new Color(0f, 0f, 0f, deadTimer / 16.5f);
 			}
 			if (deadTimer == 25)
 			{
@@ -498,8 +497,7 @@ public class Character : MonoBehaviour
 	{
 		if (coll.gameObject.CompareTag("push collider"))
 		{
-			PushCollider component = coll.gameObject.GetComponent<PushCollider>();
-			shape = component.shape;
+			shape = coll.gameObject.GetComponent<PushCollider>().shape;
 			closestContourPt1 = -1;
 			Vector2 closestPt = Vector2.zero;
 			Vector2 normal = Vector2.zero;
@@ -525,52 +523,52 @@ public class Character : MonoBehaviour
 				jump();
 			}
 			lastCollidingTimer = 0;
-			Vector2 vector = shape.contours[closestContourPt1] - shape.contours[closestContourPt2];
+			Vector2 edge = shape.contours[closestContourPt1] - shape.contours[closestContourPt2];
 			normal += new Vector2(shape.transform.position.x, shape.transform.position.y);
-			Vector2 vector2 = new Vector2(vector.y, 0f - vector.x);
-			vector2.Normalize();
-			vector.Normalize();
-			Vector3 a = new Vector3(base.GetComponent<Rigidbody2D>().velocity.x, base.GetComponent<Rigidbody2D>().velocity.y, 0f);
-			a.Normalize();
-			// num2 = (1 − |cos angle between edge and velocity|) × 10. A head-on hit gives about
+			Vector2 edgeNormal = new Vector2(edge.y, 0f - edge.x);
+			edgeNormal.Normalize();
+			edge.Normalize();
+			Vector3 velocityDir = new Vector3(base.GetComponent<Rigidbody2D>().velocity.x, base.GetComponent<Rigidbody2D>().velocity.y, 0f);
+			velocityDir.Normalize();
+			// strength = (1 − |cos angle between edge and velocity|) × 10. A head-on hit gives about
 			// 10 and a grazing slide about 0. It sets both sound strength and dust count, for
 			// example 0.3 → 7 particles. The vector to the normalised edge is taken before
 			// velocity checks, so a zero velocity yields 0 dust.
-			float num = Shape.dotProd(new Vector3(vector.x, vector.y, 0f), a);
-			num = Mathf.Abs(num);
-			float num2 = (1f - num) * 10f;
+			float cos = Shape.dotProd(new Vector3(edge.x, edge.y, 0f), velocityDir);
+			cos = Mathf.Abs(cos);
+			float strength = (1f - cos) * 10f;
 			if (jumpTimer == 0 && base.GetComponent<Rigidbody2D>().velocity.magnitude > 10f)
 			{
-				if (num2 >= 4.7f)
+				if (strength >= 4.7f)
 				{
 					sound_impactTimer = 1;
-					int num3 = Random.Range(0, 2);
-					if (num3 == 0)
+					int hurtVoice = Random.Range(0, 2);
+					if (hurtVoice == 0)
 					{
 						SoundManager.instance.playVoice("hurt1", 0.9f, 0);
 					}
-					if (num3 == 1)
+					if (hurtVoice == 1)
 					{
 						SoundManager.instance.playVoice("hurt2", 0.9f, 0);
 					}
 				}
-				if (num2 > 7.5f)
+				if (strength > 7.5f)
 				{
 					SoundManager.instance.playSound("impact", 0.7f, false);
 				}
-				else if (num2 > 6.5f)
+				else if (strength > 6.5f)
 				{
 					SoundManager.instance.playSound("impact", 0.5f, false);
 				}
-				else if (num2 > 5.5f)
+				else if (strength > 5.5f)
 				{
 					SoundManager.instance.playSound("impact", 0.4f, false);
 				}
 			}
-			for (int i = 0; i < (int)num2; i++)
+			for (int i = 0; i < (int)strength; i++)
 			{
-				Vector2 vector3 = normal + vector2 * 0.7f + vector * Random.Range(-1.5f, 1.5f);
-				Vector3 worldPosition = new Vector3(vector3.x, vector3.y, -5f);
+				Vector2 dustPos = normal + edgeNormal * 0.7f + edge * Random.Range(-1.5f, 1.5f);
+				Vector3 worldPosition = new Vector3(dustPos.x, dustPos.y, -5f);
 				GameController.instance.generateDustParticle(worldPosition, new Vector3(0f, 0.07f, 0f));
 			}
 		}
@@ -588,8 +586,7 @@ public class Character : MonoBehaviour
 	{
 		if (coll.gameObject.CompareTag("push collider"))
 		{
-			PushCollider component = coll.gameObject.GetComponent<PushCollider>();
-			shape = component.shape;
+			shape = coll.gameObject.GetComponent<PushCollider>().shape;
 			closestContourPt1 = shape.pushCollider.contourPt1;
 			closestContourPt2 = shape.pushCollider.contourPt2;
 			if (jumpTimer == 0 && GameController.instance.theme != 2)
@@ -614,26 +611,26 @@ public class Character : MonoBehaviour
 				// OnCollisionEnter2D. closestPt here receives the same output that the other
 				// handler names normal.
 				shape.minimumDistanceToAnEdge(p, ref normal, ref closestContourPt1, ref closestPt);
-				Vector2 vector = shape.contours[closestContourPt1] - shape.contours[closestContourPt2];
+				Vector2 edge = shape.contours[closestContourPt1] - shape.contours[closestContourPt2];
 				closestPt += new Vector2(shape.transform.position.x, shape.transform.position.y);
-				Vector2 vector2 = new Vector2(vector.y, 0f - vector.x);
-				vector2.Normalize();
-				vector.Normalize();
+				Vector2 edgeNormal = new Vector2(edge.y, 0f - edge.x);
+				edgeNormal.Normalize();
+				edge.Normalize();
 				// Dust chance scales with speed and is capped at 50 speed, so a particle appears
 				// only if a random draw from [0, speed/50] exceeds 0.2. Below 10 speed no dust is
 				// produced.
-				float num = base.GetComponent<Rigidbody2D>().velocity.magnitude / 50f;
-				if (num > 1f)
+				float dustChance = base.GetComponent<Rigidbody2D>().velocity.magnitude / 50f;
+				if (dustChance > 1f)
 				{
-					num = 1f;
+					dustChance = 1f;
 				}
-				float num2 = Random.Range(0f, num);
-				if (num2 > 0.2f)
+				float draw = Random.Range(0f, dustChance);
+				if (draw > 0.2f)
 				{
 					for (int i = 0; i < 1; i++)
 					{
-						Vector2 vector3 = closestPt + vector2 * 0.5f + vector * Random.Range(-1.5f, 1.5f);
-						Vector3 worldPosition = new Vector3(vector3.x, vector3.y, 5f);
+						Vector2 dustPos = closestPt + edgeNormal * 0.5f + edge * Random.Range(-1.5f, 1.5f);
+						Vector3 worldPosition = new Vector3(dustPos.x, dustPos.y, 5f);
 						GameController.instance.generateDustParticle(worldPosition, new Vector3(0f, 0.07f, 0f));
 					}
 				}
@@ -646,16 +643,16 @@ public class Character : MonoBehaviour
 			{
 				hitStraightTileTimer = 1;
 			}
-			float num3 = 10000f;
-			Vector2 p2 = Vector2.zero;
-			EdgeCollider2D component2 = coll.gameObject.GetComponent<EdgeCollider2D>();
-			bool flag = true;
+			float minDist = 10000f;
+			Vector2 wallPt = Vector2.zero;
+			EdgeCollider2D edgeCollider = coll.gameObject.GetComponent<EdgeCollider2D>();
+			bool steep = true;
 			// For edge colliders, the closest segment to the character is found in world space.
 			// The x is flipped for mirrored objects, then points are rotated and offset. points is
 			// a copy, so changing it does not change the collider.
-			if (component2 != null && base.GetComponent<Rigidbody2D>().velocity.magnitude > 2.5f)
+			if (edgeCollider != null && base.GetComponent<Rigidbody2D>().velocity.magnitude > 2.5f)
 			{
-				Vector2[] points = component2.points;
+				Vector2[] points = edgeCollider.points;
 				if (coll.gameObject.transform.localScale.x == -1f)
 				{
 					for (int j = 0; j < points.Length; j++)
@@ -665,38 +662,37 @@ public class Character : MonoBehaviour
 				}
 				for (int k = 0; k < points.Length; k++)
 				{
-					Vector2 value = Rotate(points[k], coll.transform.rotation.eulerAngles.z);
-					points[k] = value;
+					points[k] = Rotate(points[k], coll.transform.rotation.eulerAngles.z);
 				}
 				for (int l = 0; l < points.Length - 1; l++)
 				{
-					Vector2 vector4 = points[l] + new Vector2(coll.gameObject.transform.position.x, coll.gameObject.transform.position.y);
-					Vector2 vector5 = points[l + 1] + new Vector2(coll.gameObject.transform.position.x, coll.gameObject.transform.position.y);
-					float num4 = Shape.distPointToLine(new Vector2(base.transform.position.x, base.transform.position.y), vector4, vector5, segmentLine: false);
-					if (num4 < num3)
+					Vector2 segStart = points[l] + new Vector2(coll.gameObject.transform.position.x, coll.gameObject.transform.position.y);
+					Vector2 segEnd = points[l + 1] + new Vector2(coll.gameObject.transform.position.x, coll.gameObject.transform.position.y);
+					float dist = Shape.distPointToLine(new Vector2(base.transform.position.x, base.transform.position.y), segStart, segEnd, segmentLine: false);
+					if (dist < minDist)
 					{
-						num3 = num4;
-						p2 = Shape.closestPointToLine(new Vector2(base.transform.position.x, base.transform.position.y), vector4, vector5, segmentLine: false);
-						Vector2 vector6 = vector5 - vector4;
-						float f = Mathf.Atan2(vector6.y, vector6.x);
+						minDist = dist;
+						wallPt = Shape.closestPointToLine(new Vector2(base.transform.position.x, base.transform.position.y), segStart, segEnd, segmentLine: false);
+						Vector2 seg = segEnd - segStart;
+						float angle = Mathf.Atan2(seg.y, seg.x);
 						// |sin| > 0.7 means the segment is steeper than about 44°. Only then is
-						// the body pulled toward the wall with force 30. With no segments, flag
-						// stays true and the pull aims at p2 (zero).
-						if (Mathf.Abs(Mathf.Sin(f)) > 0.7f)
+						// the body pulled toward the wall with force 30. With no segments, steep
+						// stays true and the pull aims at wallPt (zero).
+						if (Mathf.Abs(Mathf.Sin(angle)) > 0.7f)
 						{
-							flag = true;
+							steep = true;
 						}
 						else
 						{
-							flag = false;
+							steep = false;
 						}
 					}
 				}
-				if (flag)
+				if (steep)
 				{
-					Vector2 vector7 = p2 - new Vector2(base.transform.position.x, base.transform.position.y);
-					vector7.Normalize();
-					base.GetComponent<Rigidbody2D>().AddForce(vector7 * 30f);
+					Vector2 pull = wallPt - new Vector2(base.transform.position.x, base.transform.position.y);
+					pull.Normalize();
+					base.GetComponent<Rigidbody2D>().AddForce(pull * 30f);
 				}
 			}
 		}
@@ -716,12 +712,12 @@ public class Character : MonoBehaviour
 	/// </summary>
 	private void capSlidingSpeed()
 	{
-		if (noSpeedCapTimer <= 0 && base.GetComponent<Rigidbody2D>().velocity.magnitude > 20.5f)
+		if (noSpeedCapTimer <= 0 && base.GetComponent<Rigidbody2D>().velocity.magnitude > SLIDING_SPEED)
 		{
-			Vector2 vector = base.GetComponent<Rigidbody2D>().velocity;
-			vector.Normalize();
-			vector *= 20.5f;
-			base.GetComponent<Rigidbody2D>().velocity = vector;
+			Vector2 velocity = base.GetComponent<Rigidbody2D>().velocity;
+			velocity.Normalize();
+			velocity *= SLIDING_SPEED;
+			base.GetComponent<Rigidbody2D>().velocity = velocity;
 		}
 	}
 
@@ -731,11 +727,11 @@ public class Character : MonoBehaviour
 	/// </summary>
 	private void capFallingSpeed()
 	{
-		if (base.GetComponent<Rigidbody2D>().velocity.y < -38f)
+		if (base.GetComponent<Rigidbody2D>().velocity.y < -MAX_FALLING_SPEED)
 		{
-			Vector2 vector = base.GetComponent<Rigidbody2D>().velocity;
-			vector.y = -38f;
-			base.GetComponent<Rigidbody2D>().velocity = vector;
+			Vector2 velocity = base.GetComponent<Rigidbody2D>().velocity;
+			velocity.y = -MAX_FALLING_SPEED;
+			base.GetComponent<Rigidbody2D>().velocity = velocity;
 		}
 	}
 
@@ -747,14 +743,14 @@ public class Character : MonoBehaviour
 	{
 		if (!(shape == null) && closestContourPt1 >= 0 && closestContourPt2 >= 0)
 		{
-			Vector2 vector = shape.contours[closestContourPt2] - shape.contours[closestContourPt1];
-			float f = Mathf.Atan2(vector.y, vector.x);
-			if (Mathf.Abs(Mathf.Sin(f)) > 0.7f)
+			Vector2 edge = shape.contours[closestContourPt2] - shape.contours[closestContourPt1];
+			float angle = Mathf.Atan2(edge.y, edge.x);
+			if (Mathf.Abs(Mathf.Sin(angle)) > 0.7f)
 			{
-				Vector2 vector2 = new Vector2(0f - vector.y, vector.x);
-				vector2.Normalize();
-				vector2 *= 0f - value;
-				base.GetComponent<Rigidbody2D>().AddForce(vector2);
+				Vector2 push = new Vector2(0f - edge.y, edge.x);
+				push.Normalize();
+				push *= 0f - value;
+				base.GetComponent<Rigidbody2D>().AddForce(push);
 			}
 		}
 	}
@@ -765,10 +761,10 @@ public class Character : MonoBehaviour
 	public void stickToEdge(Vector2 dif)
 	{
 		Vector2 velocity = base.GetComponent<Rigidbody2D>().velocity;
-		Vector2 rhs = dif;
-		rhs.Normalize();
-		float d = Shape.dotProd(velocity, rhs);
-		base.GetComponent<Rigidbody2D>().velocity = rhs * d;
+		Vector2 dir = dif;
+		dir.Normalize();
+		float along = Shape.dotProd(velocity, dir);
+		base.GetComponent<Rigidbody2D>().velocity = dir * along;
 	}
 
 	/// <summary>
@@ -783,21 +779,21 @@ public class Character : MonoBehaviour
 		{
 			GameController.instance.canJumpAgain = false;
 			jumpTimer = 1;
-			Vector2 vector = shape.contours[closestContourPt1] - shape.contours[closestContourPt2];
-			Vector2 vector2 = new Vector2(vector.y, 0f - vector.x);
-			vector2.Normalize();
-			int num = shape.contourIndexes[closestContourPt1];
-			int num2 = shape.contourIndexes[closestContourPt2];
+			Vector2 edge = shape.contours[closestContourPt1] - shape.contours[closestContourPt2];
+			Vector2 edgeNormal = new Vector2(edge.y, 0f - edge.x);
+			edgeNormal.Normalize();
+			int edgeVertex1 = shape.contourIndexes[closestContourPt1];
+			int edgeVertex2 = shape.contourIndexes[closestContourPt2];
 			int i = 0;
-			while (i == num || i == num2 || shape.inflatedVertices[i] == shape.deflatedVertices[i])
+			while (i == edgeVertex1 || i == edgeVertex2 || shape.inflatedVertices[i] == shape.deflatedVertices[i])
 			{
 				i++;
 			}
-			float magnitude = (shape.inflatedVertices[i] - shape.deflatedVertices[i]).magnitude;
-			float magnitude2 = (shape.inflatedVertices[i] - shape.vertices2D[i]).magnitude;
-			float num3 = magnitude2 / magnitude;
-			num3 = ((num3 < 0.07f) ? 0f : 1f);
-			if (num3 == 0f)
+			float span = (shape.inflatedVertices[i] - shape.deflatedVertices[i]).magnitude;
+			float gap = (shape.inflatedVertices[i] - shape.vertices2D[i]).magnitude;
+			float ratio = gap / span;
+			ratio = ((ratio < 0.07f) ? 0f : 1f);
+			if (ratio == 0f)
 			{
 				return;
 			}
@@ -812,7 +808,7 @@ public class Character : MonoBehaviour
 			// Old velocity, plus 10 sideways if nearly stopped, is scaled to 25% before adding 32
 			// along the edge normal.
 			base.GetComponent<Rigidbody2D>().velocity *= 0.25f;
-			base.GetComponent<Rigidbody2D>().velocity += vector2 * num3 * 32f;
+			base.GetComponent<Rigidbody2D>().velocity += edgeNormal * ratio * 32f;
 			SoundManager.instance.playSound("jump", 0.68f, false);
 			hitStraightTileTimer = 0;
 		}
