@@ -52,8 +52,7 @@ public class AttachedItem : MonoBehaviour {
 			concrete.GetComponent<AttachedItem>().startRotation = rotation-90;
 		}
 		
-		Quaternion angle  = Quaternion.Euler (new Vector3(0, 0, rotation));
-		concrete.transform.localRotation = angle;
+		concrete.transform.localRotation = Quaternion.Euler (new Vector3(0, 0, rotation));
 		
 		chunk.attachedItems.Add(concrete.GetComponent<AttachedItem>());
 		
@@ -96,8 +95,7 @@ public class AttachedItem : MonoBehaviour {
 		if(autoRotation) {
 			float angle = Mathf.Atan2(v1v2.y, v1v2.x);
 			// Adding 180 turns the V2-to-V1 angle into the V1-to-V2 direction.
-			Quaternion angleQuat  = Quaternion.Euler (new Vector3(0, 0, startRotation+angle*180/(Mathf.PI)+180));
-			transform.localRotation = angleQuat;
+			transform.localRotation = Quaternion.Euler (new Vector3(0, 0, startRotation+angle*180/(Mathf.PI)+180));
 		}
 		
 		float inflateV1V2 = (shape.inflatedVertices[shape.contourIndexes[indexContourV1]]-shape.deflatedVertices[shape.contourIndexes[indexContourV1]]).magnitude 

@@ -72,9 +72,7 @@ public class BouncingSpike : AttachedItem
 
         obj.transform.localPosition = new Vector3(x, y, 0);
 
-        Quaternion q = Quaternion.Euler(new Vector3(0, 0, rotation));
-
-        obj.transform.localRotation = q;
+        obj.transform.localRotation = Quaternion.Euler(new Vector3(0, 0, rotation));
 
  
 
@@ -283,11 +281,11 @@ public class BouncingSpike : AttachedItem
 
                 // Stretch grows by a third per frame past 4 and caps at 2.3; scaleTop keeps the
                 // area by setting y to 1/stretch.
-                float ded = 1f + (bounceTimer-4)/3f;
+                float topStretch = 1f + (bounceTimer-4)/3f;
 
-                if (ded > 2.3f) ded = 2.3f;
+                if (topStretch > 2.3f) topStretch = 2.3f;
 
-                scaleTop(ded);
+                scaleTop(topStretch);
 
             }
 

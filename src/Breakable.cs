@@ -133,7 +133,7 @@ public class Breakable : MonoBehaviour
 
  
 
-    public void Break(float force, GameObject[] list)
+    public void Break(float force, GameObject[] pool)
 
     {
 
@@ -142,7 +142,7 @@ public class Breakable : MonoBehaviour
         {
 
             // Particles may return null; those slots are skipped here and on removal.
-            debris[i] = Particles.instance.addParticle(list, i, new Vector3(transform.position.x, transform.position.y, -4) + new Vector3(Random.Range(-1.3f, 1.3f), Random.Range(-1.3f, 1.3f), 0), null);
+            debris[i] = Particles.instance.addParticle(pool, i, new Vector3(transform.position.x, transform.position.y, -4) + new Vector3(Random.Range(-1.3f, 1.3f), Random.Range(-1.3f, 1.3f), 0), null);
 
             if (debris[i] != null) debris[i].GetComponent<Rigidbody2D>().velocity = new Vector2(Random.Range(-force * 0.5f, force * 0.5f), Random.Range(10, 10 + force * 0.8f));
 

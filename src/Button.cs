@@ -58,9 +58,7 @@ public class Button : AttachedItem
 
  
 
-        Quaternion q = Quaternion.Euler(new Vector3(0, 0, rotation));
-
-        obj.transform.localRotation = q;
+        obj.transform.localRotation = Quaternion.Euler(new Vector3(0, 0, rotation));
 
  
 

@@ -35,18 +35,18 @@ public class Cage : MonoBehaviour
 
 	public void positionCage(float pos, float vel)
 	{
-		Rigidbody2D componentInParent = GetComponentInParent<Rigidbody2D>();
-		float num = pos;
+		Rigidbody2D body = GetComponentInParent<Rigidbody2D>();
+		float offset = pos;
 		// Maps the given position into the cage's local offset, e.g. pos 1 gives 1 * 0.8425 +
 		// 0.1975 = 1.04.
-		num *= 0.8425f;
-		num += 0.1975f;
+		offset *= 0.8425f;
+		offset += 0.1975f;
 		// The pin is detached in Start, so it has to be moved across to the cage's x by hand.
-		pin.transform.position = new Vector3(componentInParent.transform.position.x, pin.transform.position.y, pin.transform.position.z);
-		componentInParent.transform.localPosition += new Vector3(num, 0f, 0f);
-		componentInParent.velocity = new Vector2(vel * 1.2f, 0f);
+		pin.transform.position = new Vector3(body.transform.position.x, pin.transform.position.y, pin.transform.position.z);
+		body.transform.localPosition += new Vector3(offset, 0f, 0f);
+		body.velocity = new Vector2(vel * 1.2f, 0f);
 		// Zero velocity counts as moving left.
-		if (componentInParent.velocity.x > 0f)
+		if (body.velocity.x > 0f)
 		{
 			movingLeft = false;
 		}
@@ -129,30 +129,30 @@ public class Cage : MonoBehaviour
 				{
 					// Debris index j selects one of nine debris pieces; pieces 7 and 8 get their
 					// own start positions and velocities.
-					GameObject gameObject = Particles.instance.addParticle(Particles.instance.cageDebrisParticles, j, base.transform.position + new Vector3(-2f, 0f, -5f), null);
+					GameObject debris = Particles.instance.addParticle(Particles.instance.cageDebrisParticles, j, base.transform.position + new Vector3(-2f, 0f, -5f), null);
 					if (j == 7)
 					{
-						gameObject.transform.position = base.transform.position + new Vector3(0f, 3.2f, -5f);
-						gameObject.GetComponent<Rigidbody2D>().velocity = new Vector2(Random.Range(-15f, 15f), Random.Range(15f, 5f));
+						debris.transform.position = base.transform.position + new Vector3(0f, 3.2f, -5f);
+						debris.GetComponent<Rigidbody2D>().velocity = new Vector2(Random.Range(-15f, 15f), Random.Range(15f, 5f));
 					}
 					else if (j == 8)
 					{
-						gameObject.transform.position = base.transform.position + new Vector3(0f, -2.8f, -5f);
-						gameObject.GetComponent<Rigidbody2D>().velocity = new Vector2(Random.Range(-15f, 15f), Random.Range(0, 0));
+						debris.transform.position = base.transform.position + new Vector3(0f, -2.8f, -5f);
+						debris.GetComponent<Rigidbody2D>().velocity = new Vector2(Random.Range(-15f, 15f), Random.Range(0, 0));
 					}
 					else
 					{
-						gameObject.GetComponent<Rigidbody2D>().velocity = new Vector2(Random.Range(-20f, 20f), Random.Range(10f, 3f));
+						debris.GetComponent<Rigidbody2D>().velocity = new Vector2(Random.Range(-20f, 20f), Random.Range(10f, 3f));
 					}
-					cageParticles.Add(gameObject);
+					cageParticles.Add(debris);
 				}
-				float num = 0f;
+				float dustAngle = 0f;
 				for (int k = 0; k < 7; k++)
 				{
 					// Steps the dust ring by 0.8975979 rad, about 2π/7, so seven puffs go evenly
 					// round a 3.5-unit circle.
-					num += 0.8975979f;
-					GameController.PARTICLE p = GameController.instance.generateDustParticle(base.transform.position + new Vector3(Mathf.Cos(num) * 3.5f, Mathf.Sin(num) * 3.5f, -6f), new Vector2(0f, Random.Range(0f, 0.15f)));
+					dustAngle += 0.8975979f;
+					GameController.PARTICLE p = GameController.instance.generateDustParticle(base.transform.position + new Vector3(Mathf.Cos(dustAngle) * 3.5f, Mathf.Sin(dustAngle) * 3.5f, -6f), new Vector2(0f, Random.Range(0f, 0.15f)));
 				}
 				GameController.instance.character.lastCollidingTimer = 1;
 			}

@@ -17,10 +17,10 @@ public class Chest : Breakable {
 		sb.transform.position = transform.position + new Vector3 (0f, -1.9f, 0f);
 
 		if (randomContent) {
-			// Range with int arguments excludes the upper bound, so num is 0 or 1 and a random
+			// Range with int arguments excludes the upper bound, so roll is 0 or 1 and a random
 			// chest holds a gem half the time.
-			int num = Random.Range (0, 2);
-			if (num == 0) {
+			int roll = Random.Range (0, 2);
+			if (roll == 0) {
 				hasGem = true;
 			}
 		}

@@ -191,13 +191,13 @@ public class Chunk: MonoBehaviour
 		// is 8 characters long. The root always has a bounds child, so OuterXml always ends with
 		// that full closing tag. Each LoadXml call re-parses the result, so a malformed fragment
 		// throws here before anything is saved.
-		string text = root.OuterXml;
+		string xml = root.OuterXml;
 		
 		for(i = 0; i < nodes.Count; i++)
 		{
 			string node = nodes[i].OuterXml;
-			string s = text.Insert(text.Length - 8, node);
-			text = s;
+			string s = xml.Insert(xml.Length - 8, node);
+			xml = s;
 			xmlDoc.LoadXml(s);
 		}
 		
@@ -243,8 +243,7 @@ public class Chunk: MonoBehaviour
 		for(int i = 0; i < template.shapes.Count; i++)
 		{
 			GameObject shapeObj = new GameObject("shape");
-			int wallLayer = LayerMask.NameToLayer("Wall");
-			shapeObj.layer = wallLayer;
+			shapeObj.layer = LayerMask.NameToLayer("Wall");
 			shapeObj.transform.parent = gameObject.transform;
 			shapeObj.AddComponent<Shape>();
 			
@@ -286,10 +285,10 @@ public class Chunk: MonoBehaviour
 					{
 						// Bouncing-spike end points are only recorded here, together with their
 						// shape; nothing is created for them in this method.
-						BOUNCING_SPIKE_END bounspe = new BOUNCING_SPIKE_END();
-						bounspe.pos = new Vector2(xPos, itemYPos);
-						bounspe.shape = shapeObj.GetComponent<Shape>();
-						bouncingSpikesEnds.Add(bounspe);
+						BOUNCING_SPIKE_END spikeEnd = new BOUNCING_SPIKE_END();
+						spikeEnd.pos = new Vector2(xPos, itemYPos);
+						spikeEnd.shape = shapeObj.GetComponent<Shape>();
+						bouncingSpikesEnds.Add(spikeEnd);
 					}else
 					if(type == "button")
 					{
@@ -364,8 +363,7 @@ public class Chunk: MonoBehaviour
 						int num = int.Parse(numStr)-1;
 
 						AttachedItem att = AttachedItem.create(xPos,itemYPos, 0, this, shapeObj.GetComponent<Shape>(), GameController.instance.bone_pref[num], false);
-						Quaternion quat = Quaternion.Euler(new Vector3(0, 0, rotation));
-						att.transform.localRotation = quat;
+						att.transform.localRotation = Quaternion.Euler(new Vector3(0, 0, rotation));
 						if(flipped)
 						{
 							Vector3 vec = att.transform.localScale;
@@ -539,16 +537,14 @@ public class Chunk: MonoBehaviour
 					GameObject obj = (GameObject)GameObject.Instantiate(GameController.instance.jumppad_pref);
 					obj.transform.parent = transform;
 					obj.transform.localPosition = new Vector3(xPos, yPos, 1);
-					Quaternion quatt = Quaternion.Euler(new Vector3(0,0,rotation));
-					obj.transform.localRotation  = quatt;
+					obj.transform.localRotation = Quaternion.Euler(new Vector3(0,0,rotation));
 				}else
 				if(item.type == "pot")
 				{
 					GameObject obj = (GameObject)GameObject.Instantiate(GameController.instance.pot_pref);
 					obj.transform.parent = transform;
 					obj.transform.localPosition = new Vector3(xPos, yPos,-2);
-					Quaternion quatt = Quaternion.Euler(new Vector3(0,0,rotation));
-					obj.transform.localRotation  = quatt;
+					obj.transform.localRotation = Quaternion.Euler(new Vector3(0,0,rotation));
 				}else 
 				if(item.type == "pot-random")
 				{
@@ -556,8 +552,7 @@ public class Chunk: MonoBehaviour
 					obj.GetComponent<Pot>().randomContent = true;
 					obj.transform.parent = transform;
 					obj.transform.localPosition = new Vector3(xPos, yPos, -2);
-					Quaternion quatt = Quaternion.Euler(new Vector3(0,0,rotation));
-					obj.transform.localRotation  = quatt;
+					obj.transform.localRotation = Quaternion.Euler(new Vector3(0,0,rotation));
 				}else 
 				if(item.type == "pot-gem")
 				{
@@ -565,16 +560,14 @@ public class Chunk: MonoBehaviour
 					obj.GetComponent<Pot>().hasGem = true;
 					obj.transform.parent = transform;
 					obj.transform.localPosition = new Vector3(xPos, yPos, -2);
-					Quaternion quatt = Quaternion.Euler(new Vector3(0,0,rotation));
-					obj.transform.localRotation  = quatt;
+					obj.transform.localRotation = Quaternion.Euler(new Vector3(0,0,rotation));
 				}else 
 				if(item.type == "chest")
 				{
 					GameObject obj = (GameObject)GameObject.Instantiate(GameController.instance.chest_pref);
 					obj.transform.parent = transform;
 					obj.transform.localPosition = new Vector3(xPos, yPos, 1);
-					Quaternion quatt = Quaternion.Euler(new Vector3(0,0,rotation));
-					obj.transform.localRotation  = quatt;
+					obj.transform.localRotation = Quaternion.Euler(new Vector3(0,0,rotation));
 				}else
 				if(item.type == "chest-random")
 				{
@@ -582,8 +575,7 @@ public class Chunk: MonoBehaviour
 					obj.GetComponent<Chest>().randomContent = true;
 					obj.transform.parent = transform;
 					obj.transform.localPosition = new Vector3(xPos, yPos, 1);
-					Quaternion quatt = Quaternion.Euler(new Vector3(0,0,rotation));
-					obj.transform.localRotation  = quatt;
+					obj.transform.localRotation = Quaternion.Euler(new Vector3(0,0,rotation));
 				}else
 				if(item.type == "chest-gem")
 				{
@@ -591,8 +583,7 @@ public class Chunk: MonoBehaviour
 					obj.GetComponent<Chest>().hasGem = true;
 					obj.transform.parent = transform;
 					obj.transform.localPosition = new Vector3(xPos, yPos, 1);
-					Quaternion quatt = Quaternion.Euler(new Vector3(0,0,rotation));
-					obj.transform.localRotation  = quatt;
+					obj.transform.localRotation = Quaternion.Euler(new Vector3(0,0,rotation));
 				}else
 				if(item.type == "character")
 				{
@@ -727,10 +718,8 @@ public class Chunk: MonoBehaviour
 								vec.x *= -1;
 								obj.transform.localScale = vec;
 							}
-							Quaternion quatt = Quaternion.Euler(new Vector3(0,0,rotation));
-							obj.transform.localRotation  = quatt;
-							SpriteRenderer sr = obj.GetComponent<SpriteRenderer>();
-							sr.sprite = GameController.instance.tileSprites_new[num];
+							obj.transform.localRotation = Quaternion.Euler(new Vector3(0,0,rotation));
+							obj.GetComponent<SpriteRenderer>().sprite = GameController.instance.tileSprites_new[num];
 							
 						}
 					}
@@ -829,8 +818,7 @@ public class Chunk: MonoBehaviour
 					obj.transform.parent = transform;
 					obj.transform.localPosition = new Vector3(xPos, yPos, 1.5f);
 					
-					SpikeBall ball = obj.GetComponent<SpikeBall>();
-					ball.ball.GetComponent<SpikeBallBall>().chunk = this;
+					obj.GetComponent<SpikeBall>().ball.GetComponent<SpikeBallBall>().chunk = this;
 				}
 			}
 		}

@@ -282,8 +282,7 @@ public class LinkedChain : MonoBehaviour
 			// Turns the link by 90 degrees so its long axis lies along the line to its neighbour.
 			angleToSection += Mathf.PI / 2f;
 
-			Quaternion rot = Quaternion.Euler(new Vector3(0f, 0f, angleToSection * 180 / Mathf.PI));
-			sections_go[s].transform.rotation = rot;
+			sections_go[s].transform.rotation = Quaternion.Euler(new Vector3(0f, 0f, angleToSection * 180 / Mathf.PI));
 			sections[s] = section;
 		}
 		if (collisions)

@@ -145,8 +145,7 @@ public class PushCollider : MonoBehaviour
 			}
 			float ang = Mathf.Atan2(diff.y, diff.x);
 			float deg = ang * 180 / Mathf.PI;
-			Quaternion rot = Quaternion.Euler(new Vector3(0f, 0f, deg));
-			transform.localRotation = rot;
+			transform.localRotation = Quaternion.Euler(new Vector3(0f, 0f, deg));
 		}
 		else
 		{

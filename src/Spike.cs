@@ -15,8 +15,7 @@ public class Spike : AttachedItem {
         go.transform.parent = chunk.gameObject.transform;
         go.transform.localPosition = new Vector3(x, y,0);
 
-        Quaternion newRot = Quaternion.Euler(new Vector3(0, 0, rotation));
-        go.transform.localRotation = newRot;
+        go.transform.localRotation = Quaternion.Euler(new Vector3(0, 0, rotation));
         return go.GetComponent<Spike>();
     }
 

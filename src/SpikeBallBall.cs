@@ -65,8 +65,8 @@ public class SpikeBallBall : MonoBehaviour {
         PushCollider push = coll.gameObject.GetComponent<PushCollider>();
         // Converts degrees to radians; the push direction is the collider's local up rotated by
         // that angle.
-        float angleInDegrees = push.transform.localRotation.eulerAngles.z * Mathf.PI / 180;
-        Vector2 newVel = new Vector2(-Mathf.Sin(angleInDegrees), Mathf.Cos(angleInDegrees));
+        float angle = push.transform.localRotation.eulerAngles.z * Mathf.PI / 180;
+        Vector2 newVel = new Vector2(-Mathf.Sin(angle), Mathf.Cos(angle));
         // Replaces velocity outright with speed 30, discarding any current motion.
         GetComponent<Rigidbody2D>().velocity = newVel * 30;
     }
