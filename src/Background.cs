@@ -24,7 +24,7 @@ public class Background : MonoBehaviour {
 	}
 
 	void FixedUpdate () {
-		float charSpeedY = ((Component)GameController.instance.character).GetComponent<Rigidbody2D>().velocity.y;
+		float charSpeedY = GameController.instance.character.GetComponent<Rigidbody2D>().velocity.y;
 		
 		// The background moves by 1/200 of the player's vertical speed each fixed step.
 		charSpeedY = charSpeedY/200;

@@ -20,7 +20,7 @@ public class CameraScaleController : MonoBehaviour {
 		screenRefRatio = 1.5f;
 		// Height over width, e.g. 1136x640 gives 1.775, so the ratio coefficient is 1.775 / 1.5 ≈
 		// 1.18.
-		screenRatio = (float)Screen.height / (float)Screen.width;
+		screenRatio = (float)Screen.height / Screen.width;
 		ratioCoef = screenRatio / screenRefRatio;
 		cameraZoomNormalSize = 24f;
 		cameraZoomNormalSize *= ratioCoef;

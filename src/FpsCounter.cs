@@ -34,9 +34,8 @@ public class FpsCounter : MonoBehaviour
 		
 		float msec = deltaTime * 1000.0f;
 		float fps = 1.0f / deltaTime;
-		string text = String.Format("{0} fps", (int)fps);
 		
-		GUI.Label(rect, text, style);
+		GUI.Label(rect, String.Format("{0} fps", (int)fps), style);
 		
 		
 	}

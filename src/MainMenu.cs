@@ -44,7 +44,7 @@ public class MainMenu : MonoBehaviour
 	public GameObject halo; //spotlight
 	int haloTimer;
 
-	int f;
+	int centerFrameIndex;
 
 	bool hasInitialised;
 
@@ -170,8 +170,7 @@ public class MainMenu : MonoBehaviour
 			
 			// Finger cycles 12 frames at 5 ticks each; the timer is reset at 60, so only frames 0
 			// to 11 are shown.
-			int a = (fingerAnimTimer/5) % 12;
-			finger.GetComponent<SpriteRenderer>().sprite = fingerSprites[a];
+			finger.GetComponent<SpriteRenderer>().sprite = fingerSprites[(fingerAnimTimer/5) % 12];
 			fingerAnimTimer ++;
 			if (fingerAnimTimer == 1)
 			{
@@ -204,21 +203,21 @@ public class MainMenu : MonoBehaviour
 			// down to 0 before that, so centerFrameSprites needs 7 entries.
 			if (fingerAnimTimer >= 24)
 			{
-				f++;
-				if (f > 6)
+				centerFrameIndex++;
+				if (centerFrameIndex > 6)
 				{
-					f = 6;
+					centerFrameIndex = 6;
 				}
 			}
 			else
 			{
-				f--;
-				if (f < 0)
+				centerFrameIndex--;
+				if (centerFrameIndex < 0)
 				{
-					f = 0;
+					centerFrameIndex = 0;
 				}
 			}
-			centerFrame.GetComponent<SpriteRenderer>().sprite = centerFrameSprites[f];
+			centerFrame.GetComponent<SpriteRenderer>().sprite = centerFrameSprites[centerFrameIndex];
 		}
 		
 		if (unlockTimer > 0)
@@ -248,26 +247,26 @@ public class MainMenu : MonoBehaviour
 		if (halo.activeInHierarchy)
 		{
 			haloTimer ++;
-			float f;
+			float pulse;
 			// Halo value goes up from 0 to 1 over 15 ticks, down to 0 at tick 30, then starts
 			// again.
 			if (haloTimer < 15)
 			{
-				f = haloTimer / 15.0f;
+				pulse = haloTimer / 15.0f;
 			}
 			else
 			{
-				f = 2.0f - haloTimer / 15.0f;
+				pulse = 2.0f - haloTimer / 15.0f;
 			}
 			if (haloTimer == 30)
 			{
 				haloTimer = 0;
 			}
-			// Alpha is (f + 0.9) * 0.5263, which is about 1/1.9, so the lowest alpha is about
+			// Alpha is (pulse + 0.9) * 0.5263, which is about 1/1.9, so the lowest alpha is about
 			// 0.47.
-			f += 0.9f; // set min halo opacity to 0.9f
-			f *= 0.5263158f; // so that its 0.9f after multiplocative shader function
-			halo.GetComponent<SpriteRenderer>().color = new Color(1,1,1,f);
+			pulse += 0.9f; // set min halo opacity to 0.9f
+			pulse *= 0.5263158f; // so that its 0.9f after multiplocative shader function
+			halo.GetComponent<SpriteRenderer>().color = new Color(1,1,1,pulse);
 		}
 	}
 	
@@ -407,18 +406,18 @@ public class MainMenu : MonoBehaviour
 	/// Depth first search by name: every match is hidden, and children under a match are not
 	/// searched.
 	/// </summary>
-	void deactiveComponent(Transform root, string component)
+	void deactiveComponent(Transform root, string targetName)
 	{
 		for (int c = 0; c < root.childCount; c++)
 		{
 			Transform child = root.GetChild(c);
-			if (child.name == component)
+			if (child.name == targetName)
 			{
 				child.gameObject.SetActive(false);
 			}
 			else
 			{
-				deactiveComponent(child, component);
+				deactiveComponent(child, targetName);
 			}
 		}
 	}

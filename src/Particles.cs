@@ -177,17 +177,17 @@ public class Particles : MonoBehaviour
 	/// Returns the first inactive copy of sprite or prefab index, or null when all copies are in
 	/// use.
 	/// </summary>
-	public GameObject addParticle(GameObject[] list, int index, Vector3 pos, Transform transformParent = null)
+	public GameObject addParticle(GameObject[] pool, int index, Vector3 pos, Transform transformParent = null)
 	{
-		int thisRepeat = repeats[list[0]];
+		int thisRepeat = repeats[pool[0]];
 		for (int n = index * thisRepeat; n < index * thisRepeat + thisRepeat; n++)
 		{
-			if (!list[n].activeInHierarchy)
+			if (!pool[n].activeInHierarchy)
 			{
-				list[n].transform.parent = transformParent;
-				list[n].transform.position = pos;
-				list[n].SetActive(true);
-				return list[n];
+				pool[n].transform.parent = transformParent;
+				pool[n].transform.position = pos;
+				pool[n].SetActive(true);
+				return pool[n];
 			}
 		}
 		return null;
@@ -197,18 +197,18 @@ public class Particles : MonoBehaviour
 		particle.transform.parent = null;
 		particle.SetActive(false);
 	}
-	public GameObject showParticle(GameObject[] list, int index, Vector3 pos, Transform transformParent = null)
+	public GameObject showParticle(GameObject[] pool, int index, Vector3 pos, Transform transformParent = null)
 	{
-		int thisRepeat = repeats[list[0]];
+		int thisRepeat = repeats[pool[0]];
 		Character character = GameController.instance.character;
 		for (int n = index * thisRepeat; n < index * thisRepeat + thisRepeat; n++)
 		{
 			// Any x below -30 counts as free; hideParticle parks objects at x = -40 and the pools
 			// start at x = -50.
-			if (list[n].transform.position.x < -30f)
+			if (pool[n].transform.position.x < -30f)
 			{
-				list[n].transform.position = pos;
-				return list[n];
+				pool[n].transform.position = pos;
+				return pool[n];
 			}
 		}
 		return null;

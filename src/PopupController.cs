@@ -92,12 +92,12 @@ public class PopupController : MonoBehaviour
 		SetOverlayColor(new Color(0f, 0f, 0f, 0.6f));
 	
 		Texture2D tex = CrossPromotion.instance.popupAd.image;
-		SpriteRenderer sprite = (gameObject.GetComponent<Renderer> () as SpriteRenderer);
+		SpriteRenderer sr = (gameObject.GetComponent<Renderer> () as SpriteRenderer);
 		tex.filterMode = FilterMode.Point;
 		
-		sprite.sprite = Sprite.Create(tex, new Rect (0, 0, tex.width, tex.height), new Vector2 (0.5f, 0.5f), 10f);
+		sr.sprite = Sprite.Create(tex, new Rect (0, 0, tex.width, tex.height), new Vector2 (0.5f, 0.5f), 10f);
 		BoxCollider2D col = gameObject.AddComponent<BoxCollider2D>();
-		col.size = new Vector2 (sprite.sprite.bounds.size.x, sprite.sprite.bounds.size.y);
+		col.size = new Vector2 (sr.sprite.bounds.size.x, sr.sprite.bounds.size.y);
 		
 		opacity = 0f;
 		targetOpacity = 1f;
@@ -118,8 +118,7 @@ public class PopupController : MonoBehaviour
 	{
 		SetOverlayColor(new Color(0f, 0f, 0f, 0.6f * value));
 
-		SpriteRenderer renderer = (GetComponent<Renderer>() as SpriteRenderer);
-		renderer.color = new Color(1,1,1, 1 * value);
+		(GetComponent<Renderer>() as SpriteRenderer).color = new Color(1,1,1, 1 * value);
 		
 		if (value < 0.99f)
 		{
@@ -131,14 +130,12 @@ public class PopupController : MonoBehaviour
 			closeButton.GetComponent<SpriteRenderer>().enabled = true;
 		}	
 		
-		SpriteRenderer frame_ = (frame.GetComponent<Renderer>() as SpriteRenderer);
-		frame_.color = new Color(1,1,1, 1 * value);
+		(frame.GetComponent<Renderer>() as SpriteRenderer).color = new Color(1,1,1, 1 * value);
 	}
 	
 	private void SetOverlayColor(Color color)
 	{
-		SpriteRenderer renderer = (overlay.GetComponent<Renderer>() as SpriteRenderer);
-		renderer.color = color;
+		(overlay.GetComponent<Renderer>() as SpriteRenderer).color = color;
 	}
 
 }

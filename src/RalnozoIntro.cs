@@ -39,7 +39,7 @@ public class RalnozoIntro : MonoBehaviour
 		SoundManager.getInstance();
 		
 		Transition.instance.fadeIn("TitleScreen", Transition.TYPE.NONE);
-		((GameObject)anim.gameObject).active = false;
+		anim.gameObject.active = false;
 		
 		
 		

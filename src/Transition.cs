@@ -106,7 +106,7 @@ public class Transition : MonoBehaviour {
 				var imgObj   = new GameObject();
 				imgObj.name            = "tile " + cnt.ToString();
 				imgObj.transform.parent = transform;
-				imgObj.transform.localPosition = new Vector3((float)j * 4.7f + extraOffset - 21.15f + 1.2f, -(float)i * 3.5f + 29.75f - 2.6f, 0.0f);
+				imgObj.transform.localPosition = new Vector3(j * 4.7f + extraOffset - 21.15f + 1.2f, -i * 3.5f + 29.75f - 2.6f, 0.0f);
 				
 				imgObj.AddComponent<SpriteRenderer>();
 				// The tile starts on sprite 11, the last of the 12 frames used by the animation.
