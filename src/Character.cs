@@ -403,7 +403,7 @@ public class Character : MonoBehaviour
 				squishAnimEndTimer = 0;
 				base.GetComponent<BoxCollider2D>().sharedMaterial = normalMaterial;
 			}
-			beard.limitAngle = 1.8479956f;
+			beard.limitAngle = Beard.LIMIT_ANGLE_NORMAL;
 		}
 		else if (squishAnimTimer > 0)
 		{
@@ -412,7 +412,7 @@ public class Character : MonoBehaviour
 			sr.sprite = anim_squished_go[(squishAnimTimer / 2 <= 6) ? (squishAnimTimer / 2) : 6];
 			squishAnimTimer++;
 			base.GetComponent<BoxCollider2D>().sharedMaterial = squishedMaterial;
-			beard.limitAngle = 2.41661f;
+			beard.limitAngle = Beard.LIMIT_ANGLE_SQUISHED;
 			if (squishAnimTimer == 500)
 			{
 				Achievements.report(Achievements.ACHIEVEMENTS.INDIGESTION);
@@ -427,19 +427,19 @@ public class Character : MonoBehaviour
 	private int detectSlideSide()
 	{
 		int sides = 0;
-		if ((bool)Physics2D.OverlapCircle(detectLeft.position, 0.2f, wallDetectMask))
+		if (Physics2D.OverlapCircle(detectLeft.position, 0.2f, wallDetectMask))
 		{
 			sides |= 1;
 		}
-		if ((bool)Physics2D.OverlapCircle(detectRight.position, 0.2f, wallDetectMask))
+		if (Physics2D.OverlapCircle(detectRight.position, 0.2f, wallDetectMask))
 		{
 			sides |= 2;
 		}
-		if ((bool)Physics2D.OverlapCircle(detectTop.position, 0.2f, wallDetectMask))
+		if (Physics2D.OverlapCircle(detectTop.position, 0.2f, wallDetectMask))
 		{
 			sides |= 4;
 		}
-		if ((bool)Physics2D.OverlapCircle(detectBottom.position, 0.2f, wallDetectMask))
+		if (Physics2D.OverlapCircle(detectBottom.position, 0.2f, wallDetectMask))
 		{
 			sides |= 8;
 		}
